@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace net.priririx.words
+{
+    public class SNProfile
+    {
+        
+    }
+}
