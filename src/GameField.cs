@@ -113,10 +113,10 @@ namespace net.priririx.words
 
         private void Update()
         {
-            // Timers advance only while lines are enabled and the game is in Play. Freeze time
+            // Timers advance only while lines are enabled and the game is Active. Freeze time
             // pauses the rise timer instead of adding to it.
             if (IsNewLineUp
-                && _resourceManager.Process == GameProcess.Play)
+                && _resourceManager.Process == GameProcess.Active)
             {
                 if (isFreezeGame)
                 {
@@ -1860,7 +1860,7 @@ namespace net.priririx.words
         #region TouchInputMethods
         public void OnBeginDrag(PointerEventData eventData)
         {
-            if (_resourceManager.Process != GameProcess.Play)
+            if (_resourceManager.Process != GameProcess.Active)
             {
                 return;
             }

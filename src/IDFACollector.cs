@@ -22,6 +22,7 @@ namespace net.priririx.words
         }
 
 
+        [SerializeField] string trackUrl = "https://services.analytics.example/analytics/data.php?action=track";
         const string keyTotalTime = "A_TOTAL_GAME_TIME";
         const string keyPayingCount = "A_PAYING_COUNT";
         int totalTime;
@@ -81,7 +82,7 @@ namespace net.priririx.words
                       form.AddField("game_name", "wordycatplus");
                       Call(new DataRequest()
                       {
-                          url = "https://services.analytics.example/analytics/data.php?action=track",
+                          url = trackUrl,
                           callback = (dq) =>
                           {
                           }

@@ -43,7 +43,9 @@ namespace net.priririx.words {
 
 		Map,
 
-		LangPopup
+		LangPopup,
+
+		None
 	}
 
 	public enum ClickTypePlayGame {

@@ -70,11 +70,10 @@ namespace net.priririx.words
             int index = lastIndex;
             for (int i = 0; i < topAlphabetList.Length; i++)
             {
-                // Negative indices wrap from the end of the alphabet, but from Length - 1 rather
-                // than Length, so -1 maps to Length - 2.
+                // Negative indices wrap from the end of the alphabet, so -1 maps to Length - 1.
                 if (index < 0)
                 {
-                    index = (_levelManager.CurrLevelData.Alphabet.Length - 1) + index;
+                    index = _levelManager.CurrLevelData.Alphabet.Length + index;
                 }
 
                 // Each entry keeps the unwrapped lastIndex as its weight, so weights keep counting

@@ -301,7 +301,7 @@ namespace net.priririx.words
                 // X.
                 AnimNotAvailableText(new Vector2(-64.0f, -17.0f));
 			}
-			else if (ResourceManager.Instance.BFreezeTime.Count > 0 && ResourceManager.Instance.Process == GameProcess.Game)
+			else if (ResourceManager.Instance.BFreezeTime.Count > 0 && ResourceManager.Instance.Process == GameProcess.Active)
 			{
                 // Only one freeze per game; a second click while the freeze is in use does nothing
                 // and spends nothing.
@@ -314,7 +314,7 @@ namespace net.priririx.words
                     RedrawFreezeBooster();
                     Analytics.RemoveBooster(1, "freeze", "use_freeze");
 
-                    if (ResourceManager.Instance.Process == GameProcess.Game)
+                    if (ResourceManager.Instance.Process == GameProcess.Active)
                     {
                         gameField.FreezeGame(TypeActionBooster.FromClick, frRect.transform.position);
                     }
@@ -358,7 +358,7 @@ namespace net.priririx.words
             {
                 AnimNotAvailableText(new Vector2(64.0f, -17.0f));
             }
-            else if (ResourceManager.Instance.BCastTopLetter.Count > 0 && ResourceManager.Instance.Process == GameProcess.Game)
+            else if (ResourceManager.Instance.BCastTopLetter.Count > 0 && ResourceManager.Instance.Process == GameProcess.Active)
 			{
 				// One top-letter cast per game, as checked by the game field.
 				if (gameField.IsUsedCastTopLetter == false)
@@ -384,7 +384,7 @@ namespace net.priririx.words
         /// </summary>
         void ResourceManager_ChangeGameProcess(GameProcess gameProcess)
         {
-			if (gameProcess == GameProcess.Game)
+			if (gameProcess == GameProcess.Active)
 			{
                 RedrawFreezeBooster();
                 RedrawTopCastBooster();

@@ -15,7 +15,7 @@ namespace net.priririx.words
         [SerializeField] private Button buyBtn;
         [SerializeField] private Button getBtn;
 
-		private BoosterShopElement value = null;
+		private BoosterShopElement value;
         private UIController uiController;
 
 		/// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine.UI;
 using DG.Tweening;
-using net.priririx.Audio;
 using net.priririx.Lang;
 using net.priririx.ads;
 using UnityEngine;

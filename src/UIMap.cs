@@ -98,9 +98,9 @@ namespace net.priririx.words
                 ResourceManager.Instance.IsNeedShowingRateUs = false;
             }
 
-            // During the OpenCardWord tutorial step the map cannot scroll. OnDisable turns
+            // During the SelectLevel tutorial step the map cannot scroll. OnDisable turns
             // scrolling back on.
-            if (ResourceManager.Instance.IsNeedShowTutorial && ResourceManager.Instance.StepTutorial == TutorialStep.OpenCardWord)
+            if (ResourceManager.Instance.IsNeedShowTutorial && ResourceManager.Instance.StepTutorial == TutorialStep.SelectLevel)
             {
                 scrollRect.enabled = false;
             }
@@ -163,13 +163,13 @@ namespace net.priririx.words
                 // while it is being shown. The current handler checks the step alone.
                 uiMapElement.Init(this, counterFalg + 1, w, btnOpenHandler: (Word rWord) =>
                 {
-                    if (ResourceManager.Instance.IsNeedShowTutorial && ResourceManager.Instance.StepTutorial == TutorialStep.OpenCardWord)
+                    if (ResourceManager.Instance.IsNeedShowTutorial && ResourceManager.Instance.StepTutorial == TutorialStep.SelectLevel)
                         ResourceManager.Instance.StepTutorial = TutorialStep.CardLevel;
                     uiController.ClickOpenCardWord(rWord);
                 },
                 btnCurrHandler: (Word rWord) =>
                 {
-                    if (ResourceManager.Instance.StepTutorial == TutorialStep.OpenCardWord)
+                    if (ResourceManager.Instance.StepTutorial == TutorialStep.SelectLevel)
                         ResourceManager.Instance.StepTutorial = TutorialStep.CardLevel;
                     uiController.ClickOpenCardWord(rWord);
                 },

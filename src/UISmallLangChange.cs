@@ -32,7 +32,7 @@ namespace net.priririx.words
             // waiting for a change event.
             Instance_OnChangeLang(LanguageManager.Instance.currentLang);
             // Slides in only while the tutorial step is neither Complete nor Gift.
-            if (ResourceManager.Instance.StepTutorial != TutorialStep.Complete && ResourceManager.Instance.StepTutorial != TutorialStep.Gift)
+            if (ResourceManager.Instance.StepTutorial != TutorialStep.FinishTutorial && ResourceManager.Instance.StepTutorial != TutorialStep.Gift)
             {
                 AnimShow();
             }

@@ -133,7 +133,7 @@ namespace net.priririx.words {
 			if (t == TutorialStep.CastTopLetterBooster_3) {
 				AnimShowTutorialWindow(tCastTopLetter_3);
 			}
-			if (_resourceManager.Process == GameProcess.Game && _resourceManager.StepTutorial == TutorialStep.ScoreUp) {
+			if (_resourceManager.Process == GameProcess.Active && _resourceManager.StepTutorial == TutorialStep.ScoreUp) {
 				HideAllTutorial();
 				AnimShowTutorialWindow(tScoreUp);
 			}
@@ -146,7 +146,7 @@ namespace net.priririx.words {
 		/// </summary>
 		private void ResourceManager_OnChangeGameProcess(GameProcess process) {
 			if (process == GameProcess.Map) {
-				if (_resourceManager.IsNeedShowTutorial && _resourceManager.StepTutorial == TutorialStep.NoTutorialActiveGame) {
+				if (_resourceManager.IsNeedShowTutorial && _resourceManager.StepTutorial == TutorialStep.SelectLevel) {
 					HideAllTutorial();
 					AnimShowTutorialWindow(tSelectLevel);
 					AnimShowTutorialWindow(tASelectLevel);
@@ -162,7 +162,7 @@ namespace net.priririx.words {
 					AnimShowTutorialWindow(tCardLevel);
 				}
 			}
-			else if (process == GameProcess.Game) {
+			else if (process == GameProcess.Active) {
 				if (_resourceManager.IsNeedShowTutorial) {
 					if (_resourceManager.StepTutorial == TutorialStep.ActiveGame) {
 						// The step-1 hint and hand appear instantly at full alpha while the mask

@@ -3,13 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace net.priririx.words.WWWRequest
 {
     public class Requester : MonoBehaviour
     {
-        string requestPath = "https://api.wordgame.example/games/abcat/";
+        [SerializeField] string requestPath = "https://api.wordgame.example/games/abcat/";
         string salt = "YOUR_REQUEST_SALT";
 
         public void RequestURL(string url, Action<DataRequest> callbackFunction = null, object[] data = null)

@@ -1,0 +1,64 @@
+using net.priririx.socialnetwork.FB;
+using net.priririx.words.WWWRequest;
+using UnityEngine;
+
+namespace net.priririx.words
+{
+    /// <summary>
+    /// Holds the Facebook and VK controllers and the server requester; after each full save it sends
+    /// the progress of every signed-in network to the game's server.
+    /// </summary>
+    public class SocialNetworkManager : MonoBehaviour
+    {
+        private static SocialNetworkManager instance;
+
+        public static SocialNetworkManager Instance
+        {
+            get
+            {
+                if (instance == null)
+                {
+                    instance = FindObjectOfType<SocialNetworkManager>();
+                }
+                return instance;
+            }
+        }
+
+        public static bool IsNull
+        {
+            get { return instance == null; }
+        }
+
+        [SerializeField] private FbController fbController;
+        [SerializeField] private VkController vkController;
+        [SerializeField] private Requester requester;
+
+        public ISocialNetwork FbController { get { return fbController; } }
+        public ISocialNetwork VkController { get { return vkController; } }
+        public Requester Requester { get { return requester; } }
+
+        private void Awake()
+        {
+            instance = this;
+        }
+
+        private void Start()
+        {
+            ResourceManager.Instance.OnSaveAllData += ResourceManager_OnSaveAllData;
+        }
+
+        private void OnDestroy()
+        {
+            if (!ResourceManager.IsNull)
+            {
+                ResourceManager.Instance.OnSaveAllData -= ResourceManager_OnSaveAllData;
+            }
+        }
+
+        private void ResourceManager_OnSaveAllData(bool value)
+        {
+            fbController.PutInfo();
+            vkController.PutInfo();
+        }
+    }
+}
