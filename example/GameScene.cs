@@ -685,7 +685,12 @@ namespace Example
                     cells[y, x] = TileChar(letter);
                 }
             }
-            StringBuilder sb = new StringBuilder();
+            StringBuilder sb = new StringBuilder("word:");
+            foreach (WordLetter letter in Field.CurrentWord.Letters)
+            {
+                sb.Append(' ').Append(letter.isOpen ? char.ToUpperInvariant(letter.letterValue) : char.ToLowerInvariant(letter.letterValue));
+            }
+            sb.AppendLine(" (upper case: open)");
             for (int y = value.sizeY; y >= 0; y--)
             {
                 sb.Append((value.startPosY + y * value.offset).ToString("0.00", CultureInfo.InvariantCulture).PadLeft(6)).Append(" |");
