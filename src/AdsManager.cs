@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using net.priririx.words;
 using UnityEngine.Advertisements;
 
 namespace net.priririx.ads
@@ -7,37 +8,13 @@ namespace net.priririx.ads
     /// <summary>
     /// Rewarded video ads through Unity Ads.
     /// </summary>
-    public class AdsManager : MonoBehaviour
+    public class AdsManager : SceneSingleton<AdsManager>
     {
-        private static AdsManager instance;
-
-        public static AdsManager Instance
-        {
-            get
-            {
-                if (instance == null)
-                {
-                    instance = FindObjectOfType<AdsManager>();
-                }
-                return instance;
-            }
-        }
-
-        public static bool IsNull
-        {
-            get { return instance == null; }
-        }
-
         [SerializeField] private string rewardedPlacementId = "rewardedVideo";
 
         public bool IsLoadedRewardedVideoAd
         {
             get { return Advertisement.IsReady(rewardedPlacementId); }
-        }
-
-        private void Awake()
-        {
-            instance = this;
         }
 
         /// <summary>

@@ -5,27 +5,8 @@ namespace net.priririx.words
     /// <summary>
     /// Opens the platform's leaderboard and achievements screens.
     /// </summary>
-    public class GameServicesIntegration : MonoBehaviour
+    public class GameServicesIntegration : SceneSingleton<GameServicesIntegration>
     {
-        private static GameServicesIntegration instance;
-
-        public static GameServicesIntegration Instance
-        {
-            get
-            {
-                if (instance == null)
-                {
-                    instance = FindObjectOfType<GameServicesIntegration>();
-                }
-                return instance;
-            }
-        }
-
-        public static bool IsNull
-        {
-            get { return instance == null; }
-        }
-
         public void ShowRating()
         {
             Social.ShowLeaderboardUI();

@@ -8,7 +8,7 @@ namespace net.priririx.words
     /// In-app purchases through Unity IAP: the scene's products, their store prices, and the
     /// grant of a paid purchase.
     /// </summary>
-    public class InAppManager : MonoBehaviour, IStoreListener
+    public class InAppManager : SceneSingleton<InAppManager>, IStoreListener
     {
         public const string BONUS_MONEY_OFFER = "bonus_money_offer";
         public const string FIRST_DAY_OFFER = "first_day_offer";
@@ -24,25 +24,6 @@ namespace net.priririx.words
             public int coins;
         }
 
-        private static InAppManager instance;
-
-        public static InAppManager Instance
-        {
-            get
-            {
-                if (instance == null)
-                {
-                    instance = FindObjectOfType<InAppManager>();
-                }
-                return instance;
-            }
-        }
-
-        public static bool IsNull
-        {
-            get { return instance == null; }
-        }
-
         [SerializeField] private InAppProduct[] products;
         [SerializeField] private FirstDaySpecialOffer firstDaySpecialOffer;
 
@@ -50,7 +31,6 @@ namespace net.priririx.words
 
         private void Awake()
         {
-            instance = this;
             ConfigurationBuilder builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
             foreach (InAppProduct p in products)
             {

@@ -1,5 +1,6 @@
 using System;
 using LitJson;
+using net.priririx.words;
 using UnityEngine;
 
 namespace net.priririx.Lang
@@ -7,7 +8,7 @@ namespace net.priririx.Lang
     /// <summary>
     /// The chosen language, saved in PlayerPrefs, and its texts from Resources/Lang/&lt;code&gt;.
     /// </summary>
-    public class LanguageManager : MonoBehaviour
+    public class LanguageManager : SceneSingleton<LanguageManager>
     {
         public enum LanguageList
         {
@@ -28,25 +29,6 @@ namespace net.priririx.Lang
         /// </summary>
         private static readonly string[] codeIds = { "EN", "RU", "ES", "FR", "TR", "IT", "PTRB", "GE" };
 
-        private static LanguageManager instance;
-
-        public static LanguageManager Instance
-        {
-            get
-            {
-                if (instance == null)
-                {
-                    instance = FindObjectOfType<LanguageManager>();
-                }
-                return instance;
-            }
-        }
-
-        public static bool IsNull
-        {
-            get { return instance == null; }
-        }
-
         public event Action<LanguageList> OnChangeLang;
 
         public LanguageList currentLang;
@@ -60,7 +42,6 @@ namespace net.priririx.Lang
 
         private void Awake()
         {
-            instance = this;
             currentLang = (LanguageList)PlayerPrefs.GetInt(CURRENT_LANG, (int)GetSystemLanguage());
             LoadTexts();
         }

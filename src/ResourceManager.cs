@@ -8,7 +8,7 @@ namespace net.priririx.words
     /// Scene-wide state: the game process, the tutorial step, money and the player's flags, all
     /// kept in PlayerPrefs, and the managers set in the scene.
     /// </summary>
-    public class ResourceManager : MonoBehaviour
+    public class ResourceManager : SceneSingleton<ResourceManager>
     {
         private const string TOTAL_MONEY = "TOTAL_MONEY";
         private const string BEST_SCORE = "BEST_SCORE";
@@ -17,25 +17,6 @@ namespace net.priririx.words
         private const string IS_NO_ADS = "IS_NO_ADS";
         private const string IS_NEED_SHOWING_RATE_US = "IS_NEED_SHOWING_RATE_US";
         private const string FIRST_LAUNCH_GAME = "FIRST_LAUNCH_GAME";
-
-        private static ResourceManager instance;
-
-        public static ResourceManager Instance
-        {
-            get
-            {
-                if (instance == null)
-                {
-                    instance = FindObjectOfType<ResourceManager>();
-                }
-                return instance;
-            }
-        }
-
-        public static bool IsNull
-        {
-            get { return instance == null; }
-        }
 
         public event _ChangeGameProcessDelegate OnChangeGameProcess;
         public event _SimpleDelegate<TutorialStep> OnChangeTutorialStep;
@@ -114,7 +95,6 @@ namespace net.priririx.words
 
         private void Awake()
         {
-            instance = this;
             if (!PlayerPrefs.HasKey(FIRST_LAUNCH_GAME))
             {
                 PlayerPrefs.SetString(FIRST_LAUNCH_GAME, Helpers.GetCurrentUnixTimestamp().ToString());

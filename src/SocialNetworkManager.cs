@@ -8,27 +8,8 @@ namespace net.priririx.words
     /// Holds the Facebook and VK controllers and the server requester; after each full save it sends
     /// the progress of every signed-in network to the game's server.
     /// </summary>
-    public class SocialNetworkManager : MonoBehaviour
+    public class SocialNetworkManager : SceneSingleton<SocialNetworkManager>
     {
-        private static SocialNetworkManager instance;
-
-        public static SocialNetworkManager Instance
-        {
-            get
-            {
-                if (instance == null)
-                {
-                    instance = FindObjectOfType<SocialNetworkManager>();
-                }
-                return instance;
-            }
-        }
-
-        public static bool IsNull
-        {
-            get { return instance == null; }
-        }
-
         [SerializeField] private FbController fbController;
         [SerializeField] private VkController vkController;
         [SerializeField] private Requester requester;
@@ -36,11 +17,6 @@ namespace net.priririx.words
         public ISocialNetwork FbController { get { return fbController; } }
         public ISocialNetwork VkController { get { return vkController; } }
         public Requester Requester { get { return requester; } }
-
-        private void Awake()
-        {
-            instance = this;
-        }
 
         private void Start()
         {
