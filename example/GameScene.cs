@@ -656,10 +656,25 @@ namespace Example
                 .Where(f => f.FieldType == typeof(CanvasGroup) && ((CanvasGroup)f.GetValue(tutorial)).gameObject.activeInHierarchy).Select(f => " " + f.Name)));
             foreach (Text text in Root.GetComponentsInChildren<Text>(false))
             {
-                if (!string.IsNullOrEmpty(text.text))
+                if (!string.IsNullOrEmpty(text.text) && text.GetComponentsInParent<UIMapElement>(true).Length == 0)
                 {
                     sb.AppendLine(Path(text.transform) + ": " + text.text);
                 }
+            }
+            // The map's elements, one per level: open ones with their stars (their texts are the level numbers).
+            UIMapElement[] elements = Object.FindObjectsOfType<UIMapElement>();
+            if (elements.Length > 0)
+            {
+                sb.Append("map:");
+                foreach (UIMapElement element in elements)
+                {
+                    int level = Array.IndexOf(Resources.LevelManager.Words, element.Word) + 1;
+                    if (element.State != UIMapElement.MapElementState.Closed)
+                    {
+                        sb.Append(' ').Append(level).Append(element.State == UIMapElement.MapElementState.Current ? " current," : " open " + Resources.LevelManager.CalculationStars(element.Word) + "*,");
+                    }
+                }
+                sb.AppendLine(" others closed");
             }
             return sb.ToString() + ShowField();
         }
