@@ -28,7 +28,7 @@ namespace Example
         private static readonly Dictionary<string, int> ArrayCounts = new Dictionary<string, int>
         {
             { "UIActiveGame.topAlphabetList", 12 }, { "UIActiveGame.starsImage", 3 }, { "UICardWord.scoreImages", 3 },
-            { "UIMapElement.starImages", 3 }, { "UISmallRating.uiBotRateValues", 3 }, { "AudioManager.soundEffects", 12 },
+            { "UIMapElement.starImages", 3 }, { "UIFinishGame.starImages", 3 }, { "UISmallRating.uiBotRateValues", 3 }, { "AudioManager.soundEffects", 12 },
         };
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace Example
             "UIController.vkPanel", "UIController.fbPanel", "UIController.vkFriends", "UIController.gdpr",
             "UIDeveloperCanvas.developerPanel", "UIPause.animEnergyPanel", "UICardWord.animEnergyPanel",
             "UIMainMenu.uiParticleSystem", "UISuperOffer.superOfferPanel", "UIActiveGame.bgLineUpFillImage",
-            "UIVkFriends.NotGameLoadingPanel", "UIVkFriends.InGameLoadingPanel",
+            "UIVkFriends.NotGameLoadingPanel", "UIVkFriends.InGameLoadingPanel", "UIVkFriends.popupWindow",
         };
 
         private readonly Dictionary<Type, Component> shared = new Dictionary<Type, Component>();
@@ -229,6 +229,7 @@ namespace Example
             Fill(render, renderObject);
 
             GameObject motionObject = Child(templates, "MotionLetter");
+            motionObject.tag = GameField.TAG_STATIC_LETTER;
             MotionLetterElement motion = motionObject.AddComponent<MotionLetterElement>();
             motionObject.AddComponent<Rigidbody2D>().isKinematic = true;
             motion.renderLetters = new List<RenderLetterElement>();
@@ -263,15 +264,17 @@ namespace Example
         }
 
         /// <summary>
-        /// Parts of the screens that no serialized field creates: the booster panel, the rating,
-        /// the money labels, the language button, the developer panel, the map's markers and the
-        /// shop's price labels.
+        /// Parts of the screens that no serialized field creates: the booster panel, the line-up
+        /// slider's fill, the rating, the money labels, the language button, the developer panel,
+        /// the map's markers, the shop's price labels, the booster shop's rows, the friend tabs'
+        /// scroll content and the gift's panels.
         /// </summary>
         private void PlaceScreenParts()
         {
             GameObject activeGame = Get<UIActiveGame>().gameObject;
             Fill(Set(Add<UIBoosterPanel>(Child(activeGame, "BoosterPanel")), "panelType", UIBoosterPanel.PanelType.Game), activeGame);
             Fill(Add<UITotalMoney>(Child(activeGame, "TotalMoney")), activeGame);
+            ((Slider)Field_(Get<UIActiveGame>(), "lineUp")).fillRect = ((Image)Field_(Get<UIActiveGame>(), "mainLineUpFillImage")).rectTransform;
 
             UISmallRating rating = Add<UISmallRating>(Child(Get<UIFinishGame>().gameObject, "Rating"));
             AIRate[] bots = new AIRate[10];
@@ -284,7 +287,9 @@ namespace Example
 
             GameObject mainMenu = Get<UIMainMenu>().gameObject;
             Fill(Add<UISmallLangChange>(Child(mainMenu, "LangChange")), mainMenu);
-            Fill(Add<UIDeveloperCanvas>(Child(mainMenu, "DeveloperCanvas")), mainMenu);
+            // The tester's panel sits over every screen, so its tools reach a game in play.
+            GameObject developer = Child(UI.gameObject, "DeveloperCanvas");
+            Fill(Add<UIDeveloperCanvas>(developer), developer);
             GameObject uiMap = (GameObject)Field_(UI, "uiMap");
             Fill(Add<UITotalMoney>(Child(uiMap, "TotalMoney")), uiMap);
             Fill(Add<UISmallLangChange>(Child(uiMap, "LangChange")), uiMap);
@@ -305,6 +310,9 @@ namespace Example
             }
             Set(map, "parentMarkers", parents);
             Set(map, "mapElementMarkers", markers);
+            // The map's scroll content: the 14335 units that UIMap scrolls over.
+            map.Scroll.content = (RectTransform)Field_(map, "map");
+            map.Scroll.content.sizeDelta = new Vector2(0f, 14335f);
             UIMapElement element = (UIMapElement)Field_(map, "templateMapElement");
             ((Text)Field_(element, "closedNumLevelText")).transform.SetParent(((GameObject)Field_(element, "closedState")).transform, false);
             ((Text)Field_(element, "currNumLevelText")).transform.SetParent(((GameObject)Field_(element, "currentState")).transform, false);
@@ -322,6 +330,25 @@ namespace Example
                 label.AddComponent<Text>();
                 Set(Add<UIIAPPriceValue>(label), "productId", productId);
             }
+            // Each friend tab's rows go under its first child, the scroll content; a tab button
+            // is an image with its label as first child.
+            foreach (string tab in new[] { "NotGame", "InGame" })
+            {
+                Child((GameObject)Field_(Get<UIVkFriends>(), tab + "FriendsPanel"), "Content");
+                Button button = (Button)Field_(Get<UIVkFriends>(), tab + "FriendsButton");
+                button.gameObject.AddComponent<Image>();
+                Child(button.gameObject, "Label").AddComponent<Text>();
+            }
+            UIGiftPopup gift = Get<UIGiftPopup>();
+            ((Text)Field_(gift, "amountText")).transform.SetParent(((GameObject)Field_(gift, "rewardPanel")).transform, false);
+            ((Text)Field_(gift, "rewardText")).transform.SetParent(((GameObject)Field_(gift, "rewardPanel")).transform, false);
+            ((Text)Field_(gift, "timeText")).transform.SetParent(((GameObject)Field_(gift, "timerPanel")).transform, false);
+            GameObject boosterIcon = Child(templates, "BoosterIcon");
+            Set(Get<UIShopBoosters>(), "boosterShopElements", new[]
+            {
+                new BoosterShopElement { id = 0, title = "FreezeTitle", smallPrefab = boosterIcon, bigPrefab = boosterIcon, cost = 100, mainDesc = "FreezeMainDesc", otherDesc = "FreezeOtherDesc" },
+                new BoosterShopElement { id = 1, title = "TopLetterTitle", smallPrefab = boosterIcon, bigPrefab = boosterIcon, cost = 150, mainDesc = "TopLetterMainDesc", otherDesc = "TopLetterOtherDesc" },
+            });
         }
         #endregion
 
@@ -573,6 +600,11 @@ namespace Example
             if (type == typeof(string))
             {
                 return argument;
+            }
+            // A booster shop row's button passes its row: the argument is the row's index.
+            if (type == typeof(BoosterShopElement))
+            {
+                return ((BoosterShopElement[])Field_(Get<UIShopBoosters>(), "boosterShopElements"))[int.Parse(argument)];
             }
             if (typeof(Component).IsAssignableFrom(type))
             {

@@ -786,6 +786,14 @@ namespace net.priririx.words
                 // comparison above and the first-clear check read it before it is overwritten.
                 _levelManager.CurrentWord.Score = gameScore;
                 _levelManager.SetAvailableNextWord(currentWord.WordId);
+                // Set before the process change, so the tutorial shows the double-money hint on this
+                // finish.
+                if (_resourceManager.IsNeedShowTutorial
+                    && _resourceManager.StepTutorial == TutorialStep.PrepareDoubleMoney
+                    && _levelManager.GetIndexWordById(_levelManager.CurrentWordId) == 4)
+                {
+                    _resourceManager.StepTutorial = TutorialStep.DoubleMoney;
+                }
                 _resourceManager.ChangeGameProcess(GameProcess.FinishLevel);
                 _resourceManager.TotalMoney += moneyAfterFinishGame;
                 _levelManager.SaveUserLevelToPlayerPrefs();
@@ -799,13 +807,6 @@ namespace net.priririx.words
                     && _levelManager.GetIndexWordById(_levelManager.CurrentWordId) == 2)
                 {
                     _resourceManager.StepTutorial = TutorialStep.Gift;
-                }
-                
-                if (_resourceManager.IsNeedShowTutorial
-                    && _resourceManager.StepTutorial == TutorialStep.PrepareDoubleMoney
-                    && _levelManager.GetIndexWordById(_levelManager.CurrentWordId) == 4)
-                {
-                    _resourceManager.StepTutorial = TutorialStep.DoubleMoney;
                 }
 
                 if (ResourceManager.Instance.IsNeedShowTutorial)

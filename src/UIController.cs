@@ -195,6 +195,7 @@ namespace net.priririx.words {
                     if(finishGame.gameObject.activeSelf)            AnimHidePopupToLeft(finishGame);
                     if(socialLogin.gameObject.activeSelf)           AnimHidePopupToTop(socialLogin);
                     if(shopMoney.gameObject.activeSelf)             AnimHidePopupToTop(shopMoney);
+                    if(langPopup.gameObject.activeSelf)             AnimHidePopupToTop(langPopup);
                     map.gameObject.SetActive(false);
                     uiMap.gameObject.SetActive(false);
                     vkPanel.gameObject.SetActive(false);
@@ -256,6 +257,7 @@ namespace net.priririx.words {
                         if(energyPanel.gameObject.activeSelf) AnimHidePopupToTop(energyPanel);
                         if(shopMoney.gameObject.activeSelf) AnimHidePopupToTop(shopMoney);
                         if(settings.gameObject.activeSelf) AnimHidePopupToLeft(settings);
+                        if(langPopup.gameObject.activeSelf) AnimHidePopupToTop(langPopup);
                         AnimActivePanel(
                             new[] { map.gameObject, uiMap.gameObject },
                             new[] { gameField.gameObject, activeGame.gameObject, mainMenu.gameObject, fbPanel.gameObject, vkPanel.gameObject }

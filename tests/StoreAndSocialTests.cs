@@ -1,0 +1,420 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Example;
+using LocalServer;
+using net.priririx.words;
+using net.priririx.words.WWWRequest;
+using SignIn;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Shop and offers (12), more games (16), the rewarded continue (7), social networks and the
+    /// game's server (15), sharing a word (4), play time, ad-id post and the cloud switch (18).
+    /// </summary>
+    public class StoreAndSocialTests : GameTest
+    {
+        private static readonly Account Player = new Account { Id = "1001", Name = "Player", Token = "token" };
+        private GameServer server;
+
+        public override void Dispose()
+        {
+            server?.Stop();
+            VkStandIn.Reset();
+            FacebookStandIn.Reset();
+            base.Dispose();
+        }
+
+        private string StartServer(string salt = "YOUR_REQUEST_SALT")
+        {
+            server = new GameServer(salt);
+            return server.Start();
+        }
+
+        private void ToMap()
+        {
+            StartGame();
+            Tap("UIGDPR.ClickAccept");
+            Tap("UIController.ClickToMap");
+            Scene.Wait(1f);
+        }
+
+        /// <summary>
+        /// Runs the game until the condition holds; requests to the local server take real time.
+        /// </summary>
+        private void Until(Func<bool> condition)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!condition() && clock.ElapsedMilliseconds < 5000)
+            {
+                Scene.Wait(0.1f);
+                Thread.Sleep(5);
+            }
+            Assert.True(condition());
+        }
+
+        private static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        private static ISocialNetwork Controller(string network)
+        {
+            return network == "Vk" ? SocialNetworkManager.Instance.VkController : SocialNetworkManager.Instance.FbController;
+        }
+
+        private static bool Shown(Component popup)
+        {
+            return popup.gameObject.activeSelf;
+        }
+
+        [Fact]
+        public void MoneyShopShowsStorePricesAndGrantsOnlyAPaidPack()
+        {
+            ToMap();
+            Tap("UIController.ClickMoneyShop");
+            Scene.Wait(1f);
+            string shown = Scene.Show();
+            Assert.Contains("Price_coins_500: 0.99 $", shown);
+            Assert.Contains("Price_coins_5000: 7.99 $", shown);
+
+            Tap("UIShopMoney.ClickBuyProduct", "coins_500");
+            Assert.Equal(0, Scene.Resources.TotalMoney);
+            StandInStore.PayNextPurchase = true;
+            Tap("UIShopMoney.ClickBuyProduct", "coins_500");
+            Tap("UIShopMoney.ClickBuyProduct", "coins_500");
+            Assert.Equal(500, Scene.Resources.TotalMoney);
+        }
+
+        [Fact]
+        public void FirstDayOfferShowsTimeLeftAndClosesWhenBought()
+        {
+            ToMap();
+            Tap("UIController.AnimShowPopupFromTop", "UIFirstDaySpecialOfferPopup");
+            Scene.Wait(1f);
+            UIFirstDaySpecialOfferPopup popup = Scene.Get<UIFirstDaySpecialOfferPopup>();
+            Assert.StartsWith("23:59:", Field<Text>(popup, "timeText").text);
+            Assert.True(Scene.Get<FirstDaySpecialOffer>().IsFirstDayOfferAvailable);
+
+            Tap("UIFirstDaySpecialOfferPopup.ClickBuyOffer");
+            Scene.Wait(1f);
+            Assert.True(Shown(popup));
+            Assert.Equal(0, Scene.Resources.TotalMoney);
+
+            StandInStore.PayNextPurchase = true;
+            Tap("UIFirstDaySpecialOfferPopup.ClickBuyOffer");
+            Scene.Wait(1f);
+            Assert.False(Shown(popup));
+            Assert.Equal(1200, Scene.Resources.TotalMoney);
+            Assert.False(Scene.Get<FirstDaySpecialOffer>().IsFirstDayOfferAvailable);
+        }
+
+        [Fact]
+        public void FirstDayOfferEndsADayAfterTheFirstLaunch()
+        {
+            StartGame();
+            double firstLaunch = Scene.Resources.FirstLaunchGame - FirstDaySpecialOffer.FirstDaySpecialOfferLifetime - 5;
+            PlayerPrefs.SetString("FIRST_LAUNCH_GAME", firstLaunch.ToString());
+            Restart();
+            Scene.Wait(2f);
+            Assert.False(Scene.Get<FirstDaySpecialOffer>().IsFirstDayOfferAvailable);
+            Tap("UIController.AnimShowPopupFromTop", "UIFirstDaySpecialOfferPopup");
+            Assert.Equal("00:00:00", Field<Text>(Scene.Get<UIFirstDaySpecialOfferPopup>(), "timeText").text);
+        }
+
+        [Fact]
+        public void BonusOfferShowsOnlyOnTheMapToAPlayerWithoutIt()
+        {
+            StartGame();
+            UIBonusMoneySpecialOfferPopup popup = Scene.Get<UIBonusMoneySpecialOfferPopup>();
+            Tap("UIController.ShowBonusMoneyOffer");
+            Scene.Wait(2f);
+            Assert.False(Shown(popup));
+
+            Tap("UIGDPR.ClickAccept");
+            Tap("UIController.ClickToMap");
+            Tap("UIController.ShowBonusMoneyOffer");
+            Scene.Wait(2f);
+            Assert.True(Shown(popup));
+            Tap("UIBonusMoneySpecialOfferPopup.ClickBuyOffer");
+            Scene.Wait(1f);
+            Assert.True(Shown(popup));
+            Assert.Equal(0, Scene.Resources.TotalMoney);
+
+            StandInStore.PayNextPurchase = true;
+            Tap("UIBonusMoneySpecialOfferPopup.ClickBuyOffer");
+            Scene.Wait(1f);
+            Assert.False(Shown(popup));
+            Assert.Equal(2000, Scene.Resources.TotalMoney);
+            Tap("UIController.ShowBonusMoneyOffer");
+            Scene.Wait(2f);
+            Assert.False(Shown(popup));
+        }
+
+        [Theory]
+        [InlineData(InAppManager.BONUS_MONEY_OFFER, 2000)]
+        [InlineData(InAppManager.FIRST_DAY_OFFER, 1200)]
+        public void APaidOfferGrantsOnlyOnceEvenAfterARestart(string productId, int coins)
+        {
+            StartGame();
+            StandInStore.PayNextPurchase = true;
+            InAppManager.Instance.BuyProductID(productId);
+            StandInStore.PayNextPurchase = true;
+            InAppManager.Instance.BuyProductID(productId);
+            Assert.Equal(coins, Scene.Resources.TotalMoney);
+            Restart();
+            StandInStore.PayNextPurchase = true;
+            InAppManager.Instance.BuyProductID(productId);
+            Assert.Equal(coins, Scene.Resources.TotalMoney);
+        }
+
+        [Fact]
+        public void MoreGamesPlaysTheRewardedAd()
+        {
+            StartGame();
+            Tap("UIGDPR.ClickAccept");
+            TextWriter console = Console.Out;
+            StringWriter log = new StringWriter();
+            Console.SetOut(log);
+            Tap("UIMainMenu.ClickForMoreGames");
+            Console.SetOut(console);
+            Assert.Contains("Ads stand-in: showed", log.ToString());
+            Assert.Empty(Application.OpenedUrls);
+        }
+
+        [Fact]
+        public void LostGameResumesAfterTheRewardedAd()
+        {
+            ToMap();
+            Assert.True(Scene.TapMap(1));
+            Scene.Wait(1f);
+            Tap("UIController.ClickPlayGame", "0");
+            // The top border's trigger ends the game this way (job 7 covers reaching it).
+            Scene.Field.GameOver();
+            Scene.Wait(1f);
+            Assert.Equal(GameProcess.GameOver, Scene.Resources.Process);
+
+            Tap("UIController.ClickContinueGameRewarded");
+            Scene.Wait(1f);
+            Assert.Equal(GameProcess.Active, Scene.Resources.Process);
+            Assert.False(Shown(Scene.Get<UIGameOver>()));
+            Assert.NotEmpty(Scene.Field.RenderLettersOnField);
+        }
+
+        [Fact]
+        public void ShareOnAScoredWordsCardOpensTheShareDialog()
+        {
+            StartGame();
+            Tap("UIGDPR.ClickAccept");
+            Tap("UIDeveloperCanvas.ClickOpenAllWords");
+            Tap("UIController.ClickToMap");
+            Scene.Wait(1f);
+            Assert.True(Scene.TapMap(1));
+            Scene.Wait(1f);
+            Tap("UICardWord.ClickShare");
+            Scene.Wait(0.1f);
+            var share = Assert.Single(FMNativeUtils.Instance.Shares);
+            Assert.Contains("play.google.com", share.text);
+            Assert.NotNull(share.texture);
+        }
+
+        [Theory]
+        [InlineData("Vk")]
+        [InlineData("Fb")]
+        public void LoginFailsWithoutALocalAccountAndLogoutForgetsIt(string network)
+        {
+            StartGame();
+            int failure = 0;
+            Controller(network).OnAuthorizationFailed += code => failure = code;
+            Tap("UIController.Click" + network + "Login");
+            Assert.Equal(1, failure);
+            Assert.False(Controller(network).IsAuthorized);
+
+            VkStandIn.LocalAccount = FacebookStandIn.LocalAccount = Player;
+            Tap("UIController.Click" + network + "Login");
+            Assert.True(Controller(network).IsAuthorized);
+            Restart();
+            Assert.True(Controller(network).IsAuthorized);
+            Tap("UIController.Click" + network + "Logout");
+            Assert.False(Controller(network).IsAuthorized);
+            Restart();
+            Assert.False(Controller(network).IsAuthorized);
+        }
+
+        private UIVkFriends OpenVkFriends(int notInGame)
+        {
+            VkStandIn.LocalAccount = Player;
+            for (int i = 0; i < notInGame; i++)
+            {
+                VkStandIn.FriendsNotInGame.Add(new Account { Id = (3000 + i).ToString(), Name = "Friend " + i });
+            }
+            VkStandIn.FriendsInGame.Add(new Account { Id = "4000", Name = "Anna" });
+            StartGame();
+            Tap("UIGDPR.ClickAccept");
+            Tap("UIController.ClickVkLogin");
+            Tap("UIController.ClickToVkPanel");
+            Scene.Wait(1f);
+            Tap("UIController.ClickToVkFriendsButton");
+            Scene.Wait(1f);
+            return Scene.Get<UIVkFriends>();
+        }
+
+        private static UIVkUserValue[] Rows(UIVkFriends friends, string panel)
+        {
+            return Field<GameObject>(friends, panel).transform.GetChild(0).GetComponentsInChildren<UIVkUserValue>(true);
+        }
+
+        private static string Name(UIVkUserValue row)
+        {
+            return Field<Text>(row, "nameText").text;
+        }
+
+        [Fact]
+        public void VkFriendTabsListFriendsAndSendAnInvite()
+        {
+            UIVkFriends friends = OpenVkFriends(3);
+            Assert.Equal(3, Rows(friends, "NotGameFriendsPanel").Length);
+            Assert.Equal("Anna", Name(Assert.Single(Rows(friends, "InGameFriendsPanel"))));
+            Tap("UIVkFriends.ClickOnInGameFriendsButton");
+            Assert.False(Field<GameObject>(friends, "NotGameFriendsPanel").activeSelf);
+            Tap("UIVkFriends.ClickOnNotGameFriendsButton");
+
+            UIVkUserValue row = Rows(friends, "NotGameFriendsPanel")[1];
+            Button invite = Field<Button>(row, "inviteButton");
+            invite.OnPointerClick(null);
+            UISmallPopupWindow popup = Field<UISmallPopupWindow>(friends, "popupWindow");
+            Assert.True(popup.gameObject.activeSelf);
+            Assert.EndsWith("Friend 1", popup.MessageLabel.text);
+            popup.YesButton.OnPointerClick(null);
+            Assert.Equal(new[] { "3001" }, VkStandIn.Invites);
+            Assert.False(popup.gameObject.activeSelf);
+            Assert.False(invite.gameObject.activeSelf);
+        }
+
+        [Theory]
+        [InlineData(45, 20, 40, 45)]
+        [InlineData(0, 0, 0, 0)]
+        public void VkFriendsPageTwentyAtATimeUpToTheTotal(int total, int first, int second, int third)
+        {
+            UIVkFriends friends = OpenVkFriends(total);
+            int[] loaded = new int[3];
+            for (int page = 0; page < 3; page++)
+            {
+                if (page > 0)
+                {
+                    friends.OnNotGameGridValueChanges(Vector2.zero);
+                    Scene.Wait(0.1f);
+                }
+                loaded[page] = Rows(friends, "NotGameFriendsPanel").Length;
+            }
+            Assert.Equal(new[] { first, second, third }, loaded);
+            Assert.Equal(Enumerable.Range(0, third).Select(i => "Friend " + i), Rows(friends, "NotGameFriendsPanel").Select(Name));
+        }
+
+        [Fact]
+        public void ProgressOnTheServerComesBackInAFreshGame()
+        {
+            string url = StartServer();
+            VkStandIn.LocalAccount = Player;
+            StartGame(url);
+            Tap("UIController.ClickVkLogin");
+            Until(() => !SocialNetworkManager.Instance.VkController.IsLoading);
+            Scene.Resources.TotalMoney = 777;
+            Tap("UIDeveloperCanvas.ClickOpenAllWords");
+            Until(() => server.VkUsers.TryGetValue("1001", out var user) && user["totalMoney"] == "777");
+            Scene.Quit();
+
+            string otherPrefs = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N") + ".json");
+            try
+            {
+                Scene = GameScene.Start(otherPrefs, url);
+                Assert.Equal(0, Scene.Resources.TotalMoney);
+                Tap("UIController.ClickVkLogin");
+                Until(() => Scene.Resources.TotalMoney == 777);
+                Assert.Equal(500, Scene.Resources.LevelManager.Words[89].Score);
+            }
+            finally
+            {
+                File.Delete(otherPrefs);
+            }
+        }
+
+        [Theory]
+        [InlineData("Vk")]
+        [InlineData("Fb")]
+        public void TheServerRefusesAPlayerWhoseHashIsWrong(string network)
+        {
+            string url = StartServer("OTHER_SALT");
+            // The player's stored profile, which a refused request may neither read nor change.
+            var users = network == "Vk" ? server.VkUsers : server.FbUsers;
+            users["1001"] = new Dictionary<string, string> { { "totalMoney", "999" } };
+            VkStandIn.LocalAccount = FacebookStandIn.LocalAccount = Player;
+            StartGame(url);
+            Scene.Resources.TotalMoney = 5;
+            Tap("UIController.Click" + network + "Login");
+            Until(() => !Controller(network).IsLoading);
+            Assert.Equal(5, Scene.Resources.TotalMoney);
+
+            // The game's own put, as PutInfo sends it, answered.
+            DataRequest answer = null;
+            Requester requester = SocialNetworkManager.Instance.Requester;
+            if (network == "Vk")
+            {
+                requester.SetInfoByVk((VkProfile)Controller(network).Profile, d => answer = d);
+            }
+            else
+            {
+                requester.SetInfoByFb((FbProfile)Controller(network).Profile, d => answer = d);
+            }
+            Until(() => answer != null);
+            Assert.Contains("wrong hash", answer.response);
+            Assert.Equal("999", users["1001"]["totalMoney"]);
+        }
+
+        [Theory]
+        [InlineData("ad-123", NetworkReachability.ReachableViaLocalAreaNetwork, true)]
+        [InlineData("ad-123", NetworkReachability.NotReachable, false)]
+        [InlineData(null, NetworkReachability.ReachableViaLocalAreaNetwork, false)]
+        public void AdIdIsPostedTenSecondsAfterStartWhenOnline(string adId, NetworkReachability reachability, bool posted)
+        {
+            StartGame(StartServer());
+            Application.AdvertisingId = adId;
+            Application.SetInternetReachability(reachability);
+            Scene.Wait(8.5f);
+            Thread.Sleep(200);
+            Assert.Empty(server.Tracked);
+            Scene.Wait(1f);
+            if (!posted)
+            {
+                Thread.Sleep(300);
+                Assert.Empty(server.Tracked);
+                return;
+            }
+            Until(() => server.Tracked.Count == 1);
+            Assert.Equal(adId, server.Tracked[0]["ad_id"]);
+            Assert.Equal("wordycatplus", server.Tracked[0]["game_name"]);
+        }
+
+        [Fact]
+        public void PlayTimeCountsEachSecondAndTheCloudSwitchIsSaved()
+        {
+            StartGame();
+            int before = PlayerPrefs.GetInt("A_TOTAL_GAME_TIME");
+            Scene.Wait(5f);
+            Assert.Equal(before + 5, PlayerPrefs.GetInt("A_TOTAL_GAME_TIME"));
+            Scene.Get<iCloudBehaviour>().IsCloudEnable = false;
+            Restart();
+            Assert.False(Scene.Get<iCloudBehaviour>().IsCloudEnable);
+            Assert.True(PlayerPrefs.GetInt("A_TOTAL_GAME_TIME") >= before + 5);
+        }
+    }
+}
