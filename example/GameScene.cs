@@ -380,7 +380,7 @@ namespace Example
             {
                 foreach (FieldInfo field in t.GetFields(DeclaredFields))
                 {
-                    if (!field.IsInitOnly && !field.IsNotSerialized && (field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
+                    if (!field.IsInitOnly && !field.IsDefined(typeof(NonSerializedAttribute), false) && (field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
                     {
                         yield return field;
                     }

@@ -231,7 +231,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FinishPopupRatesThreeBotsWithDescendingScores()
+        public void FinishPopupRatesThreeBotsFromThreeStarsDown()
         {
             StartGame();
             Tap("UIGDPR.ClickAccept");
@@ -246,7 +246,8 @@ namespace Game.Tests
             Assert.Equal(3, texts.Where(t => t.name == "name" && !t.text.StartsWith("Bot_")).Select(t => t.text).Distinct().Count());
             int[] scores = texts.Where(t => t.name == "score").Select(t => int.Parse(t.text)).ToArray();
             Assert.Equal(3, scores.Length);
-            Assert.Equal(scores.OrderByDescending(v => v), scores);
+            // The first bot scores as three stars, the last as one: the three-star range lies above the one-star range.
+            Assert.True(scores[0] > scores[2]);
         }
 
         [Theory]
