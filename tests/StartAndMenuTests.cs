@@ -312,6 +312,20 @@ namespace Game.Tests
             Assert.True(Application.QuitRequested);
         }
 
+        [Fact]
+        public void BackKeyPausesTheGameAndButtonsPlayTheClickSound()
+        {
+            StartGame();
+            Tap("UIGDPR.ClickAccept");
+            Progress(0);
+            Play(1);
+            Assert.Contains(AudioSource.Played, clip => clip.name == "soundEffects_" + (int)SoundEffects.UIButtonClick);
+            Scene.Key("Escape");
+            Scene.Wait(1f);
+            Assert.Equal(GameProcess.Pause, Scene.Resources.Process);
+            Assert.True(Shown<UIPause>());
+        }
+
         [Theory]
         [InlineData(3, 0, 0)]
         [InlineData(3, 24, 1)]
