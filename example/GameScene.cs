@@ -45,8 +45,7 @@ namespace Example
 
         private readonly Dictionary<Type, Component> shared = new Dictionary<Type, Component>();
         private readonly List<Component> created = new List<Component>();
-        private readonly List<KeyValuePair<Component, MethodInfo>> buttons = new List<KeyValuePair<Component, MethodInfo>>();
-        private readonly List<Button> buttonComponents = new List<Button>();
+        private readonly List<(Button Button, Component Target, MethodInfo Method)> buttons = new List<(Button, Component, MethodInfo)>();
         private object buttonArgument;
         private GameObject templates;
 
@@ -502,17 +501,22 @@ namespace Example
             return null;
         }
 
-        private static object Field_(object target, string name)
+        private static FieldInfo FindField(object target, string name)
         {
             for (Type t = target.GetType(); t != null; t = t.BaseType)
             {
                 FieldInfo field = t.GetField(name, DeclaredFields);
                 if (field != null)
                 {
-                    return field.GetValue(target);
+                    return field;
                 }
             }
             throw new MissingFieldException(target.GetType().Name, name);
+        }
+
+        private static object Field_(object target, string name)
+        {
+            return FindField(target, name).GetValue(target);
         }
 
         /// <summary>
@@ -520,16 +524,8 @@ namespace Example
         /// </summary>
         public static T Set<T>(T target, string name, object value)
         {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo field = t.GetField(name, DeclaredFields);
-                if (field != null)
-                {
-                    field.SetValue(target, value);
-                    return target;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
+            FindField(target, name).SetValue(target, value);
+            return target;
         }
 
         private void SetInactive(string path)
@@ -568,8 +564,7 @@ namespace Example
                     Component target = component;
                     MethodInfo handler = method;
                     button.onClick.AddListener(() => handler.Invoke(target, handler.GetParameters().Length == 0 ? null : new[] { buttonArgument }));
-                    buttons.Add(new KeyValuePair<Component, MethodInfo>(component, method));
-                    buttonComponents.Add(button);
+                    buttons.Add((button, component, method));
                 }
             }
         }
@@ -579,15 +574,13 @@ namespace Example
         /// </summary>
         public bool Tap(string handler, string argument = null)
         {
-            for (int i = 0; i < buttons.Count; i++)
+            foreach ((Button button, Component target, MethodInfo method) in buttons)
             {
-                Component target = buttons[i].Key;
-                MethodInfo method = buttons[i].Value;
                 if (target != null && target.GetType().Name + "." + method.Name == handler && target.gameObject.activeInHierarchy)
                 {
                     ParameterInfo[] parameters = method.GetParameters();
                     buttonArgument = parameters.Length == 0 ? null : Argument(parameters[0].ParameterType, argument);
-                    buttonComponents[i].onClick.Invoke();
+                    button.onClick.Invoke();
                     Engine.Frame();
                     return true;
                 }
