@@ -45,7 +45,7 @@ namespace Example
 
         private readonly Dictionary<Type, Component> shared = new Dictionary<Type, Component>();
         private readonly List<Component> created = new List<Component>();
-        private readonly List<(Button Button, Component Target, MethodInfo Method)> buttons = new List<(Button, Component, MethodInfo)>();
+        private readonly List<(string Name, Button Button, MethodInfo Method)> buttons = new List<(string, Button, MethodInfo)>();
         private object buttonArgument;
         private GameObject templates;
 
@@ -174,7 +174,7 @@ namespace Example
             GameParticles particles = Add<GameParticles>(Child(Root, "Particles"));
             Set(particles, "boomParticles", Pool(particles.gameObject, "Boom", 12));
             Set(particles, "movedParticles", Pool(particles.gameObject, "Moved", 12));
-            MatchEffectController[] effects = new MatchEffectController[6];
+            MatchEffectController[] effects = new MatchEffectController[20];
             for (int i = 0; i < effects.Length; i++)
             {
                 GameObject effect = Child(particles.gameObject, "MatchEffect_" + i);
@@ -271,7 +271,9 @@ namespace Example
         private void PlaceScreenParts()
         {
             GameObject activeGame = Get<UIActiveGame>().gameObject;
-            Fill(Set(Add<UIBoosterPanel>(Child(activeGame, "BoosterPanel")), "panelType", UIBoosterPanel.PanelType.Game), activeGame);
+            UIBoosterPanel boosters = Fill(Set(Add<UIBoosterPanel>(Child(activeGame, "BoosterPanel")), "panelType", UIBoosterPanel.PanelType.Game), activeGame);
+            Under(boosters, "frCount", "frActive");
+            Under(boosters, "topCastCount", "topCastActive");
             Fill(Add<UITotalMoney>(Child(activeGame, "TotalMoney")), activeGame);
             ((Slider)Field_(Get<UIActiveGame>(), "lineUp")).fillRect = ((Image)Field_(Get<UIActiveGame>(), "mainLineUpFillImage")).rectTransform;
 
@@ -313,8 +315,8 @@ namespace Example
             map.Scroll.content = (RectTransform)Field_(map, "map");
             map.Scroll.content.sizeDelta = new Vector2(0f, 14335f);
             UIMapElement element = (UIMapElement)Field_(map, "templateMapElement");
-            ((Text)Field_(element, "closedNumLevelText")).transform.SetParent(((GameObject)Field_(element, "closedState")).transform, false);
-            ((Text)Field_(element, "currNumLevelText")).transform.SetParent(((GameObject)Field_(element, "currentState")).transform, false);
+            Under(element, "closedNumLevelText", "closedState");
+            Under(element, "currNumLevelText", "currentState");
             HandTweenAnimation hand = ((CanvasGroup)Field_(Get<UITutorial>(), "tActiveGameHand")).gameObject.AddComponent<HandTweenAnimation>();
             hand.gameObject.AddComponent<Image>();
             Set(hand, "animType", HandTweenAnimation.AnimType.ActiveGameTutorial_1);
@@ -339,9 +341,17 @@ namespace Example
                 Child(button.gameObject, "Label").AddComponent<Text>();
             }
             UIGiftPopup gift = Get<UIGiftPopup>();
-            ((Text)Field_(gift, "amountText")).transform.SetParent(((GameObject)Field_(gift, "rewardPanel")).transform, false);
-            ((Text)Field_(gift, "rewardText")).transform.SetParent(((GameObject)Field_(gift, "rewardPanel")).transform, false);
-            ((Text)Field_(gift, "timeText")).transform.SetParent(((GameObject)Field_(gift, "timerPanel")).transform, false);
+            Under(gift, "amountText", "rewardPanel");
+            Under(gift, "rewardText", "rewardPanel");
+            Under(gift, "timeText", "timerPanel");
+            // The card's score and energy parts show and hide with their panels; the screenshot's
+            // markers sit at the card's corners.
+            UICardWord card = Get<UICardWord>();
+            Under(card, "scoreText", "scorePanel");
+            Under(card, "scoreImages", "scorePanel");
+            Under(card, "animEnergyText", "animEnergyPanel");
+            ((RectTransform)Field_(card, "screenshotBottomLeft")).anchoredPosition = new Vector2(-2f, -3f);
+            ((RectTransform)Field_(card, "screenshotTopRight")).anchoredPosition = new Vector2(2f, 3f);
             GameObject boosterIcon = Child(templates, "BoosterIcon");
             Set(Get<UIShopBoosters>(), "boosterShopElements", new[]
             {
@@ -352,6 +362,20 @@ namespace Example
         #endregion
 
         #region Filling serialized fields
+        /// <summary>
+        /// Puts the owner's part (or parts) in the field child under the object in the field panel.
+        /// </summary>
+        private static void Under(object owner, string child, string panel)
+        {
+            object parent = Field_(owner, panel);
+            Transform target = parent is GameObject holder ? holder.transform : ((Component)parent).transform;
+            object parts = Field_(owner, child);
+            foreach (Component part in parts as Component[] ?? new[] { (Component)parts })
+            {
+                part.transform.SetParent(target, false);
+            }
+        }
+
         private GameObject Child(GameObject parent, string name)
         {
             GameObject child = new GameObject(name);
@@ -543,14 +567,16 @@ namespace Example
 
         #region Input
         /// <summary>
-        /// Every public handler of the game's components gets a button on its object, as the scene's
-        /// buttons call them; a tap passes its argument like a button's set argument.
+        /// Every public handler of UIController and of the UI* screens gets a button on its object, as
+        /// the scene's buttons call them; the developer tools' buttons sit on its hidden panel, and the
+        /// settings screen holds the cloud switch, a toggle bound to iCloudBehaviour.IsCloudEnable. A
+        /// tap passes its argument like a button's set argument.
         /// </summary>
         private void BindButtons()
         {
             foreach (Component component in Root.GetComponentsInChildren<MonoBehaviour>(true))
             {
-                if (!IsGameType(component.GetType()) || component.GetComponentsInParent<Transform>(true).Contains(templates.transform))
+                if (!IsGameType(component.GetType()) || !component.GetType().Name.StartsWith("UI") || component.GetComponentsInParent<Transform>(true).Contains(templates.transform))
                 {
                     continue;
                 }
@@ -560,32 +586,64 @@ namespace Example
                     {
                         continue;
                     }
-                    Button button = component.gameObject.AddComponent<Button>();
-                    Component target = component;
-                    MethodInfo handler = method;
-                    button.onClick.AddListener(() => handler.Invoke(target, handler.GetParameters().Length == 0 ? null : new[] { buttonArgument }));
-                    buttons.Add((button, component, method));
+                    bool tool = component is UIDeveloperCanvas && method.Name != nameof(UIDeveloperCanvas.ClickForOpenDeveloperPanel);
+                    Bind(tool ? ((Component)Field_(component, "developerPanel")).gameObject : component.gameObject, component, method, method.Name);
                 }
             }
+            Bind(Get<UISettings>().gameObject, Get<iCloudBehaviour>(), typeof(iCloudBehaviour).GetProperty(nameof(iCloudBehaviour.IsCloudEnable)).SetMethod, nameof(iCloudBehaviour.IsCloudEnable));
+        }
+
+        private void Bind(GameObject holder, Component target, MethodInfo method, string name)
+        {
+            Button button = holder.AddComponent<Button>();
+            button.onClick.AddListener(() => method.Invoke(target, method.GetParameters().Length == 0 ? null : new[] { buttonArgument }));
+            buttons.Add((target.GetType().Name + "." + name, button, method));
         }
 
         /// <summary>
-        /// Taps the button bound to Component.Method on an active object; false when none is shown.
+        /// Taps the button bound to Component.Method, or the button in the field Component.buttonField
+        /// of the shown row (counted from 0), on an active object; false when none is shown.
         /// </summary>
         public bool Tap(string handler, string argument = null)
         {
-            foreach ((Button button, Component target, MethodInfo method) in buttons)
+            foreach ((string name, Button button, MethodInfo method) in buttons)
             {
-                if (target != null && target.GetType().Name + "." + method.Name == handler && target.gameObject.activeInHierarchy)
+                if (name == handler && button.gameObject.activeInHierarchy)
                 {
                     ParameterInfo[] parameters = method.GetParameters();
                     buttonArgument = parameters.Length == 0 ? null : Argument(parameters[0].ParameterType, argument);
-                    button.onClick.Invoke();
-                    Engine.Frame();
+                    Press(button);
                     return true;
                 }
             }
+            string[] parts = handler.Split('.');
+            MonoBehaviour[] rows = Root.GetComponentsInChildren<MonoBehaviour>(false).Where(c => c.GetType().Name == parts[0] && parts[0].StartsWith("UI")).ToArray();
+            int row = argument == null || rows.Length == 0 ? 0 : int.Parse(argument);
+            FieldInfo field = rows.Length > row ? rows[row].GetType().GetField(parts.Last(), DeclaredFields) : null;
+            if (field != null && field.GetValue(rows[row]) is Button wired && wired.gameObject.activeInHierarchy)
+            {
+                Press(wired);
+                return true;
+            }
             return false;
+        }
+
+        /// <summary>
+        /// A handler's exception is logged and the game goes on, as Unity's event system does.
+        /// </summary>
+        private static void Press(Button button)
+        {
+            try
+            {
+                button.onClick.Invoke();
+            }
+            catch (Exception e)
+            {
+                Exception thrown = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+                Engine.Exceptions.Add(thrown);
+                Debug.LogException(thrown);
+            }
+            Engine.Frame();
         }
 
         private object Argument(Type type, string argument)
@@ -594,23 +652,28 @@ namespace Example
             {
                 return argument;
             }
-            // A booster shop row's button passes its row: the argument is the row's index.
-            if (type == typeof(BoosterShopElement))
+            if (type == typeof(Vector2))
             {
-                return ((BoosterShopElement[])Field_(Get<UIShopBoosters>(), "boosterShopElements"))[int.Parse(argument)];
+                string[] xy = argument.Split(',');
+                return new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
             }
             if (typeof(Component).IsAssignableFrom(type))
             {
                 return created.First(c => c.GetType().Name == argument);
             }
-            return Convert.ChangeType(argument, type);
+            return Convert.ChangeType(argument, type, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
-        /// A tap on the map element of the level (counted from 1).
+        /// A tap on the map element of the level (counted from 1), while the map is the open screen
+        /// (a card or popup over it takes the touch).
         /// </summary>
         public bool TapMap(int level)
         {
+            if (Resources.Process != GameProcess.Map || created.Any(c => c is UIPopup && c.gameObject.activeInHierarchy))
+            {
+                return false;
+            }
             Word word = Resources.LevelManager.Words[level - 1];
             UIMapElement element = Object.FindObjectsOfType<UIMapElement>().FirstOrDefault(e => e.Word == word);
             if (element == null)
@@ -686,7 +749,7 @@ namespace Example
                     sb.AppendLine(Path(text.transform) + ": " + text.text);
                 }
             }
-            // The map's elements, one per level: open ones with their stars (their texts are the level numbers).
+            // The map's elements, one per level: open ones with the stars they show (their texts are the level numbers).
             UIMapElement[] elements = Object.FindObjectsOfType<UIMapElement>();
             if (elements.Length > 0)
             {
@@ -696,7 +759,7 @@ namespace Example
                     int level = Array.IndexOf(Resources.LevelManager.Words, element.Word) + 1;
                     if (element.State != UIMapElement.MapElementState.Closed)
                     {
-                        sb.Append(' ').Append(level).Append(element.State == UIMapElement.MapElementState.Current ? " current," : " open " + Resources.LevelManager.CalculationStars(element.Word) + "*,");
+                        sb.Append(' ').Append(level).Append(element.State == UIMapElement.MapElementState.Current ? " current," : " open " + ((Image[])Field_(element, "starImages")).Count(i => i.gameObject.activeInHierarchy && i.sprite == (Sprite)Field_(element, "activeStarSprite")) + "*,");
                     }
                 }
                 sb.AppendLine(" others closed");

@@ -9,7 +9,7 @@ namespace Example
 {
     public static class Program
     {
-        private const string Help = "commands: tap <Component>.<Method> [arg] | tap-map <level> | drag <x1> <y1> <x2> <y2> | key <KeyCode> | wait <seconds> | show | quit";
+        private const string Help = "commands: tap <Component>.<Method> [arg] | tap <Component>.<buttonField> [row] | tap-map <level> | restart [<prefs file>] | drag <x1> <y1> <x2> <y2> | key <KeyCode> | wait <seconds> | show | quit";
 
         public static int Main(string[] args)
         {
@@ -25,7 +25,7 @@ namespace Example
                 VkStandIn.FriendsNotInGame.Add(new Account { Id = (3000 + i).ToString(), Name = "Friend " + i });
             }
             VkStandIn.FriendsInGame.Add(new Account { Id = "4000", Name = "Anna" });
-            GameScene scene = GameScene.Start(prefsPath, serverUrl);
+            GameScene scene = Begin(prefsPath, serverUrl);
             Console.WriteLine(Help);
             Console.Write(scene.Show());
             string line;
@@ -44,7 +44,14 @@ namespace Example
                             Console.WriteLine(scene.Tap(words[1], words.Length > 2 ? words[2] : null) ? "ok" : "no active button for " + words[1]);
                             break;
                         case "tap-map":
-                            Console.WriteLine(scene.TapMap(int.Parse(words[1])) ? "ok" : "no map element " + words[1]);
+                            Console.WriteLine(scene.TapMap(int.Parse(words[1])) ? "ok" : "no map element " + words[1] + " on an open map");
+                            break;
+                        case "restart":
+                            // The game ends as on a phone; a new one starts with that saved data
+                            // against the same server.
+                            scene.Quit();
+                            scene = Begin(words.Length > 1 ? words[1] : prefsPath, serverUrl);
+                            Console.Write(scene.Show());
                             break;
                         case "drag":
                             scene.Drag(Number(words[1]), Number(words[2]), Number(words[3]), Number(words[4]));
@@ -70,7 +77,7 @@ namespace Example
                             break;
                     }
                 }
-                catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException)
+                catch (Exception)
                 {
                     Console.WriteLine(Help);
                 }
@@ -78,6 +85,18 @@ namespace Example
             scene.Quit();
             server.Stop();
             return 0;
+        }
+
+        /// <summary>
+        /// Starts the scene on a device with an advertising id and a network, so the ad-id post
+        /// reaches the local server.
+        /// </summary>
+        private static GameScene Begin(string prefsPath, string serverUrl)
+        {
+            GameScene scene = GameScene.Start(prefsPath, serverUrl);
+            UnityEngine.Application.AdvertisingId = "example-ad-id";
+            UnityEngine.Application.internetReachability = UnityEngine.NetworkReachability.ReachableViaLocalAreaNetwork;
+            return scene;
         }
 
         private static float Number(string text)

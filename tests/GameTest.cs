@@ -36,6 +36,23 @@ namespace Game.Tests
             Assert.True(Scene.Tap(handler, argument), "no active button for " + handler);
         }
 
+        /// <summary>
+        /// The developer panel opens after ten taps; its tools are buttons on it.
+        /// </summary>
+        protected void TapDeveloper(int times)
+        {
+            for (int i = 0; i < times; i++)
+            {
+                Tap("UIDeveloperCanvas.ClickForOpenDeveloperPanel");
+            }
+        }
+
+        protected void TapDeveloperTool(string tool)
+        {
+            TapDeveloper(10);
+            Tap("UIDeveloperCanvas." + tool);
+        }
+
         public virtual void Dispose()
         {
             Assert.Empty(Engine.Exceptions);

@@ -221,7 +221,7 @@ namespace Game.Tests
             // The returning player's start field, all A, merges at once: three stars' worth.
             PlayWord(1, returning: true, start: false);
             Assert.True(Scene.Field.GameScore >= 48);
-            Tap("UIDeveloperCanvas.FinishCurrentWord");
+            TapDeveloperTool("FinishCurrentWord");
             Assert.Equal(GameProcess.FinishLevel, Scene.Resources.Process);
             Assert.Equal(money, Scene.Resources.TotalMoney);
         }
@@ -269,7 +269,7 @@ namespace Game.Tests
             }
             if (step != null)
             {
-                Tap("UIDeveloperCanvas.ClickOpenAllWords");
+                TapDeveloperTool("ClickOpenAllWords");
                 Scene.Resources.StepTutorial = step.Value;
             }
             if (returning)

@@ -56,7 +56,7 @@ namespace Game.Tests
 
         private void Finish()
         {
-            Scene.Get<UIDeveloperCanvas>().FinishCurrentWord();
+            TapDeveloperTool("FinishCurrentWord");
             Scene.Wait(3f);
         }
 
@@ -150,7 +150,7 @@ namespace Game.Tests
             AssertShown(prepare + 1, overlay + 1);
             Tap(click);
             AssertShown(prepare + 2, overlay + 2);
-            Tap("UIShopBoosters.ClickGetButton", id);
+            Tap("UIBoosterShopElement.getBtn", id);
             Assert.Equal(GameProcess.Active, Res.Process);
             MatchUntil(prepare + 4);
             AssertShown(prepare + 4, overlay + 3);
@@ -199,8 +199,8 @@ namespace Game.Tests
         public void PlayingCostsEnergyByWordIndexFromSevenScoredWords(int scoredWords, int index, float cost)
         {
             Begin(scoredWords);
-            Levels.CurrentWordId = Levels.Words[index].WordId;
-            Tap("UIController.ClickPlayGame", "0");
+            Levels.Words[index].IsAvailable = true;
+            Play(index);
             Assert.Equal(50f - cost, Res.Energy.Value, 1);
         }
 
@@ -248,7 +248,7 @@ namespace Game.Tests
             Play(6);
             Res.Energy.Value = 20f;
             Tap("UIBoosterPanel.ClickFreeze");
-            Tap("UIShopBoosters.ClickBuyButton", "0");
+            Tap("UIBoosterShopElement.buyBtn", "0");
             Assert.Equal(GameProcess.ShopMoney, Res.Process);
             Assert.Equal(0, Res.BFreezeTime.Count);
             Tap("UIController.ClickEnergyPanel");
@@ -315,11 +315,10 @@ namespace Game.Tests
             Play(6);
             Tap("UIBoosterPanel.ClickFreeze");
             Scene.Wait(1f);
-            Tap("UIShopBoosters.ClickBuyButton", "0");
+            Tap("UIBoosterShopElement.buyBtn", "0");
             Assert.Equal(1, Res.BFreezeTime.Count);
             Assert.Equal(400, Res.TotalMoney);
-            UIBoosterShopElement row = Object.FindObjectsOfType<UIBoosterShopElement>()[0];
-            ((Button)typeof(UIBoosterShopElement).GetField("infoBtn", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(row)).onClick.Invoke();
+            Tap("UIBoosterShopElement.infoBtn", "0");
             Scene.Wait(1f);
             Assert.Contains("mainDesc: Stops the rising lines for 20 seconds.", Scene.Show());
         }

@@ -52,14 +52,6 @@ namespace Game.Tests
             Scene.Wait(2f);
         }
 
-        private void TapDeveloper(int times)
-        {
-            for (int i = 0; i < times; i++)
-            {
-                Tap("UIDeveloperCanvas.ClickForOpenDeveloperPanel");
-            }
-        }
-
         private void ChangeLanguage(string code)
         {
             Tap("UISmallLangChange.ClickChangeLang");

@@ -215,7 +215,7 @@ namespace Game.Tests
         {
             StartGame();
             Tap("UIGDPR.ClickAccept");
-            Tap("UIDeveloperCanvas.ClickOpenAllWords");
+            TapDeveloperTool("ClickOpenAllWords");
             Tap("UIController.ClickToMap");
             Scene.Wait(1f);
             Assert.True(Scene.TapMap(1));
@@ -329,7 +329,7 @@ namespace Game.Tests
             Tap("UIController.ClickVkLogin");
             Until(() => !SocialNetworkManager.Instance.VkController.IsLoading);
             Scene.Resources.TotalMoney = 777;
-            Tap("UIDeveloperCanvas.ClickOpenAllWords");
+            TapDeveloperTool("ClickOpenAllWords");
             Until(() => server.VkUsers.TryGetValue("1001", out var user) && user["totalMoney"] == "777");
             Scene.Quit();
 
@@ -411,7 +411,9 @@ namespace Game.Tests
             int before = PlayerPrefs.GetInt("A_TOTAL_GAME_TIME");
             Scene.Wait(5f);
             Assert.Equal(before + 5, PlayerPrefs.GetInt("A_TOTAL_GAME_TIME"));
-            Scene.Get<iCloudBehaviour>().IsCloudEnable = false;
+            Tap("UIController.ClickSettingsPanel");
+            Scene.Wait(1f);
+            Tap("iCloudBehaviour.IsCloudEnable", "false");
             Restart();
             Assert.False(Scene.Get<iCloudBehaviour>().IsCloudEnable);
             Assert.True(PlayerPrefs.GetInt("A_TOTAL_GAME_TIME") >= before + 5);

@@ -1,10 +1,11 @@
 // Plain stand-in for the game's server and its analytics endpoint (not the real services): one small
 // HTTP server on 127.0.0.1 answering vk_user_controller.php, fb_user_controller.php and
-// analytics/data.php?action=track.
+// analytics/data.php?action=track (each tracked post is written out as a line).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -78,6 +79,7 @@ namespace LocalServer
                     lock (Tracked)
                     {
                         Tracked.Add(form);
+                        Console.WriteLine("analytics track: " + string.Join(", ", form.Select(f => f.Key + "=" + f.Value)));
                     }
                     answer = "{\"result\":\"ok\"}";
                 }

@@ -113,7 +113,8 @@ namespace UnityEngine
 
     public sealed class AudioSource : Behaviour
     {
-        /// <summary>Every clip played by an enabled source on an active object, in order.</summary>
+        /// <summary>Every clip played by an enabled source on an active object, in order; each is
+        /// written out as a line.</summary>
         public static readonly List<AudioClip> Played = new List<AudioClip>();
 
         public void PlayOneShot(AudioClip clip)
@@ -121,6 +122,7 @@ namespace UnityEngine
             if (clip != null && isActiveAndEnabled)
             {
                 Played.Add(clip);
+                Console.WriteLine("Sound " + clip.name);
             }
         }
     }
