@@ -224,7 +224,7 @@ namespace Game.Tests
             Scene.Wait(0.1f);
             var share = Assert.Single(FMNativeUtils.Instance.Shares);
             Assert.Contains("play.google.com", share.text);
-            Assert.NotNull(share.texture);
+            Assert.True(share.texture.width > 0 && share.texture.height > 0);
         }
 
         [Theory]
@@ -288,13 +288,12 @@ namespace Game.Tests
             Assert.False(Field<GameObject>(friends, "NotGameFriendsPanel").activeSelf);
             Tap("UIVkFriends.ClickOnNotGameFriendsButton");
 
-            UIVkUserValue row = Rows(friends, "NotGameFriendsPanel")[1];
-            Button invite = Field<Button>(row, "inviteButton");
-            invite.OnPointerClick(null);
+            Button invite = Field<Button>(Rows(friends, "NotGameFriendsPanel")[1], "inviteButton");
+            Tap("UIVkUserValue.inviteButton", "1");
             UISmallPopupWindow popup = Field<UISmallPopupWindow>(friends, "popupWindow");
             Assert.True(popup.gameObject.activeSelf);
             Assert.EndsWith("Friend 1", popup.MessageLabel.text);
-            popup.YesButton.OnPointerClick(null);
+            Tap("UISmallPopupWindow.YesButton");
             Assert.Equal(new[] { "3001" }, VkStandIn.Invites);
             Assert.False(popup.gameObject.activeSelf);
             Assert.False(invite.gameObject.activeSelf);
@@ -311,7 +310,7 @@ namespace Game.Tests
             {
                 if (page > 0)
                 {
-                    friends.OnNotGameGridValueChanges(Vector2.zero);
+                    Tap("UIVkFriends.OnNotGameGridValueChanges", "0,0");
                     Scene.Wait(0.1f);
                 }
                 loaded[page] = Rows(friends, "NotGameFriendsPanel").Length;
