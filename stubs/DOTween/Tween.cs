@@ -17,20 +17,16 @@ namespace DG.Tweening
 
     public enum RotateMode
     {
-        Fast,
-        FastBeyond360
+        Fast
     }
 
-    // Ordered as families of In, Out, InOut after Unset and Linear (EaseCurve relies on it).
     public enum Ease
     {
-        Unset, Linear,
-        InSine, OutSine, InOutSine,
-        InQuad, OutQuad, InOutQuad,
-        InCubic, OutCubic, InOutCubic,
-        InBack, OutBack, InOutBack,
-        InElastic, OutElastic, InOutElastic,
-        InBounce, OutBounce, InOutBounce
+        Linear,
+        OutQuad, InOutQuad,
+        OutCubic,
+        OutBack, InOutBack,
+        InOutElastic
     }
 
     /// <summary>
@@ -127,60 +123,37 @@ namespace DG.Tweening
 
         internal static float EaseCurve(Ease ease, float t)
         {
-            if (t <= 0f || t >= 1f || ease <= Ease.Linear)
+            if (t <= 0f || t >= 1f || ease == Ease.Linear)
             {
-                return ease <= Ease.Linear ? t : t <= 0f ? 0f : 1f;
+                return ease == Ease.Linear ? t : t <= 0f ? 0f : 1f;
             }
-            int family = (ease - Ease.InSine) / 3;
-            switch ((ease - Ease.InSine) % 3)
+            switch (ease)
             {
-                case 0:
-                    return In(family, t);
-                case 1:
-                    return 1f - In(family, 1f - t);
+                case Ease.OutQuad:
+                case Ease.OutCubic:
+                case Ease.OutBack:
+                    return 1f - In(ease, 1f - t);
                 default:
-                    return t < 0.5f ? In(family, 2f * t) / 2f : 1f - In(family, 2f - 2f * t) / 2f;
+                    return t < 0.5f ? In(ease, 2f * t) / 2f : 1f - In(ease, 2f - 2f * t) / 2f;
             }
         }
 
-        private static float In(int family, float t)
+        /// <summary>The ease's In curve, for 0 &lt; t &lt; 1.</summary>
+        private static float In(Ease ease, float t)
         {
-            switch (family)
+            switch (ease)
             {
-                case 0:
-                    return 1f - (float)Math.Cos(t * Math.PI / 2);
-                case 1:
+                case Ease.OutQuad:
+                case Ease.InOutQuad:
                     return t * t;
-                case 2:
+                case Ease.OutCubic:
                     return t * t * t;
-                case 3:
+                case Ease.OutBack:
+                case Ease.InOutBack:
                     return t * t * (2.70158f * t - 1.70158f);
-                case 4:
-                    return t <= 0f ? 0f : -(float)(Math.Pow(2, 10 * t - 10) * Math.Sin((10 * t - 10.75) * 2 * Math.PI / 3));
                 default:
-                    return 1f - BounceOut(1f - t);
+                    return -(float)(Math.Pow(2, 10 * t - 10) * Math.Sin((10 * t - 10.75) * 2 * Math.PI / 3));
             }
-        }
-
-        private static float BounceOut(float t)
-        {
-            const float n = 7.5625f, d = 2.75f;
-            if (t < 1f / d)
-            {
-                return n * t * t;
-            }
-            if (t < 2f / d)
-            {
-                t -= 1.5f / d;
-                return n * t * t + 0.75f;
-            }
-            if (t < 2.5f / d)
-            {
-                t -= 2.25f / d;
-                return n * t * t + 0.9375f;
-            }
-            t -= 2.625f / d;
-            return n * t * t + 0.984375f;
         }
     }
 

@@ -7,7 +7,7 @@ namespace UnityEngine.Purchasing
 {
     public enum ProductType { Consumable, NonConsumable }
 
-    public enum PurchaseProcessingResult { Complete, Pending }
+    public enum PurchaseProcessingResult { Complete }
 
     public enum PurchaseFailureReason { PaymentDeclined }
 
@@ -88,15 +88,15 @@ namespace UnityEngine.Purchasing
             var store = new StandInStore(listener);
             foreach (var d in builder.definitions)
             {
-                store.products.byId[d.id] = new Product { definition = d, metadata = new ProductMetadata(StandInStore.PriceOf(d.id)) };
+                store.products.byId[d.id] = new Product { definition = d, metadata = new ProductMetadata(StandInStore.Prices[d.id]) };
             }
             listener.OnInitialized(store, null);
         }
     }
 
     /// <summary>
-    /// The stand-in store. Host API: Prices (id -> price string, set by the host; "$0.01" when
-    /// missing) and PayNextPurchase (tests only: the next purchase is paid, then it is false again).
+    /// The stand-in store. Host API: Prices (id -> price string, set by the host for each product)
+    /// and PayNextPurchase (tests only: the next purchase is paid, then it is false again).
     /// </summary>
     public class StandInStore : IStoreController
     {
@@ -114,12 +114,6 @@ namespace UnityEngine.Purchasing
         {
             this.listener = listener;
             products = new ProductCollection();
-        }
-
-        internal static string PriceOf(string id)
-        {
-            string price;
-            return Prices.TryGetValue(id, out price) ? price : "$0.01";
         }
 
         public ProductCollection products { get; }

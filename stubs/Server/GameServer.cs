@@ -28,27 +28,25 @@ namespace LocalServer
         /// <summary>Form fields of each analytics track request.</summary>
         public readonly List<Dictionary<string, string>> Tracked = new List<Dictionary<string, string>>();
 
-        /// <summary>"http://127.0.0.1:port/" once started.</summary>
-        public string BaseUrl { get; private set; }
-
         /// <param name="salt">The salt the game hashes ids with (hash = md5(salt + id), lower hex).</param>
         public GameServer(string salt)
         {
             this.salt = salt;
         }
 
+        /// <summary>Answers "http://127.0.0.1:port/".</summary>
         public string Start()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            BaseUrl = "http://127.0.0.1:" + port + "/";
+            string baseUrl = "http://127.0.0.1:" + port + "/";
             listener = new HttpListener();
-            listener.Prefixes.Add(BaseUrl);
+            listener.Prefixes.Add(baseUrl);
             listener.Start();
             Task.Run(Serve);
-            return BaseUrl;
+            return baseUrl;
         }
 
         public void Stop()

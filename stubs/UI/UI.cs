@@ -64,32 +64,26 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        [SerializeField] private float m_MinValue = 0f;
-        [SerializeField] private float m_MaxValue = 1f;
         [SerializeField] private float m_Value;
         [SerializeField] private RectTransform m_FillRect;
 
-        public float minValue { get { return m_MinValue; } set { m_MinValue = value; } }
-        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; } }
-        public float value { get { return m_Value; } set { m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue); } }
+        public float value { get { return m_Value; } set { m_Value = Mathf.Clamp01(value); } }
         public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; } }
     }
 
     /// <summary>Vertical scrolling only: the content's anchored y runs from 0 (top, normalized
-    /// position 1) to content height minus viewport height (bottom, 0).</summary>
+    /// position 1) to content height minus the scroll view's height (bottom, 0).</summary>
     public class ScrollRect : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         [SerializeField] private RectTransform m_Content;
-        [SerializeField] private RectTransform m_Viewport;
 
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-        public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
 
         private float Range
         {
             get
             {
-                RectTransform view = m_Viewport != null ? m_Viewport : GetComponent<RectTransform>();
+                RectTransform view = GetComponent<RectTransform>();
                 return m_Content == null || view == null ? 0f : Mathf.Max(0f, m_Content.sizeDelta.y - view.sizeDelta.y);
             }
         }

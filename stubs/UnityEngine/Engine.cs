@@ -545,7 +545,6 @@ namespace UnityEngine
 
         public static float deltaTime { get; internal set; }
         public static float fixedDeltaTime { get { return 0.02f; } }
-        public static float time { get { return (float)now; } }
         public static float timeScale { get; set; } = 1f;
         internal static int frameCount { get; private set; }
         internal static double timeAsDouble { get { return now; } }

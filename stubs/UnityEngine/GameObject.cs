@@ -193,7 +193,6 @@ namespace UnityEngine
         public override string name { get { return _go.name; } set { _go.name = value; } }
 
         public T GetComponent<T>() { return _go.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return _go.GetComponent(type); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return _go.GetComponentsInChildren<T>(includeInactive); }
         public bool CompareTag(string t) { return _go.CompareTag(t); }
 
@@ -272,7 +271,7 @@ namespace UnityEngine
             set { localPosition = _parent == null ? value : value - _parent.position; }
         }
 
-        public Transform parent { get { return _parent; } set { SetParent(value); } }
+        public Transform parent { get { return _parent; } }
 
         public void SetParent(Transform p) { SetParent(p, true); }
 

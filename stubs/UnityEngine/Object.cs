@@ -38,18 +38,7 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Cloner.Clone(original, null, false);
-        }
-
-        /// <summary>Like Unity: the clone keeps its local position under the new parent.</summary>
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, worldPositionStays);
+            return (T)Cloner.Clone(original);
         }
 
         /// <summary>Removed at the end of the frame (a GameObject with its whole subtree).</summary>
@@ -101,10 +90,9 @@ namespace UnityEngine
 
         /// <summary>
         /// Clones the whole GameObject of original (a GameObject or a Component) and returns the
-        /// clone of original. Without a parent (or keeping world space) the clone starts at the
-        /// original's world position, else at its local one under the parent.
+        /// clone of original, a root object at the original's world position.
         /// </summary>
-        public static Object Clone(Object original, Transform parent, bool worldStays)
+        public static Object Clone(Object original)
         {
             GameObject src = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -117,14 +105,7 @@ namespace UnityEngine
                 }
             }
             root.name = src.name + "(Clone)";
-            if (parent == null || worldStays)
-            {
-                root.transform.localPosition = src.transform.position;
-            }
-            if (parent != null)
-            {
-                root.transform.Attach(parent, worldStays);
-            }
+            root.transform.localPosition = src.transform.position;
             Engine.UpdateActive(root);
             return (Object)map[original];
         }

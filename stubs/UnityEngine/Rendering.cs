@@ -55,8 +55,7 @@ namespace UnityEngine
 
     public enum TextureFormat
     {
-        RGB24 = 3,
-        RGBA32 = 4
+        RGB24
     }
 
     /// <summary>Size only; no pixels are kept.</summary>
