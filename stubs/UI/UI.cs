@@ -29,14 +29,7 @@ namespace UnityEngine.UI
         public string text { get { return m_Text; } set { m_Text = value; } }
     }
 
-    public class Selectable : MonoBehaviour
-    {
-        [SerializeField] private bool m_Interactable = true;
-
-        public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-    }
-
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : MonoBehaviour
     {
         [System.Serializable]
         public class ButtonClickedEvent : UnityEvent
@@ -45,24 +38,14 @@ namespace UnityEngine.UI
 
         [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
+        /// <summary>The host's tap invokes it.</summary>
         public ButtonClickedEvent onClick
         {
             get { return m_OnClick ?? (m_OnClick = new ButtonClickedEvent()); }
-            set { m_OnClick = value; }
-        }
-
-        /// <summary>A click (the host's tap): runs onClick when the button is active, enabled
-        /// and interactable.</summary>
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (isActiveAndEnabled && interactable)
-            {
-                onClick.Invoke();
-            }
         }
     }
 
-    public class Slider : Selectable
+    public class Slider : MonoBehaviour
     {
         [SerializeField] private float m_Value;
         [SerializeField] private RectTransform m_FillRect;
