@@ -253,6 +253,11 @@ namespace Example
             LayerMask mask = new LayerMask();
             mask.value = 1 << 9;
             Set(Field, "dragLayerMask", mask);
+            // The project's layer matrix: a dragged weight's layer (10 and up) passes its equal tiles.
+            for (int layer = 10; layer < 32; layer++)
+            {
+                Physics2D.IgnoreLayerCollision(layer, layer);
+            }
 
             GameObject border = Child(Field.gameObject, "BorderTop");
             border.tag = GameField.TAG_GAME_BORDER_TOP;

@@ -25,11 +25,14 @@ namespace Game.Tests
             Assert.Equal(10 * -44f, StripX());
             Assert.Equal(new[] { 4 }, Crowned());
 
-            Scene.Drag(-2.34f, Bottom, -0.78f, Bottom);
+            // An unequal tile stops a dragged one, so the drags go round: A over B onto A, the E aside,
+            // C over the others onto C.
+            DragVia(-2.34f, Bottom, -2.34f, Bottom + 0.78f, -0.78f, Bottom + 0.78f, -0.78f, Bottom);
             Assert.Equal(10, Scene.Field.GameScore);
             Assert.Equal("Bed", Opened());
             Scene.Drag(-1.56f, Bottom, -0.78f, Bottom);
-            Scene.Drag(-0.78f, Bottom, 2.34f, Bottom);
+            Scene.Drag(2.34f, Bottom + 0.78f, 0.78f, Bottom + 0.78f);
+            DragVia(-0.78f, Bottom, -0.78f, Bottom + 0.78f, 2.34f, Bottom + 0.78f, 2.34f, Bottom);
             Assert.Equal("BeD", Opened());
             Scene.Drag(1.56f, Bottom, 2.34f, Bottom);
             Scene.Wait(2f);
@@ -56,6 +59,18 @@ namespace Game.Tests
             Scene.Wait(2.5f);
             Assert.Equal(1, lines);
             Assert.All(Scene.Field.RenderLettersOnField, l => Assert.True(l.tr.position.y > Bottom - 0.01f));
+        }
+
+        [Fact]
+        public void UnequalDropLeavesBothTilesAndAnEqualDropStillMerges()
+        {
+            PlayWord(1);
+            Scene.Drag(-1.56f, Bottom, -0.78f, Bottom);
+            Assert.Contains("-4.20 | A B A . . D C", Scene.ShowField());
+            // A over B onto A, then the same drag of B onto the B it made.
+            DragVia(-2.34f, Bottom, -2.34f, Bottom + 0.78f, -0.78f, Bottom + 0.78f, -0.78f, Bottom);
+            Scene.Drag(-1.56f, Bottom, -0.78f, Bottom);
+            Assert.Contains("-4.20 | . . C . . D C", Scene.ShowField());
         }
 
         [Fact]
@@ -299,7 +314,9 @@ namespace Game.Tests
             RenderLetterElement free = Scene.Field.RenderLettersOnField.Single(l => l.Weight == bunched.Weight && l.Motion != special.Motion && l.tr.position.y > Bottom + 0.1f);
             int points = 0;
             Scene.Field.OnChangeGameScore += s => points = points == 0 ? s : points;
-            Scene.Drag(free.tr.position.x, free.tr.position.y, bunched.tr.position.x, bunched.tr.position.y);
+            // Over the special tile, which stops the free one, onto the bunched tile.
+            float over = free.tr.position.y + 0.78f;
+            DragVia(free.tr.position.x, free.tr.position.y, free.tr.position.x, over, bunched.tr.position.x, over, bunched.tr.position.x, bunched.tr.position.y);
             return points;
         }
 

@@ -80,10 +80,7 @@ namespace Game.Tests
             Tap("UIController.ClickPlayGame", "0");
             Scene.Wait(2f);
             AssertShown(TutorialStep.ActiveGame, "tActiveGame");
-            Scene.Drag(-2.34f, -4.2f, -0.78f, -4.2f);
-            Scene.Drag(-1.56f, -4.2f, -0.78f, -4.2f);
-            Scene.Drag(-0.78f, -4.2f, 2.34f, -4.2f);
-            Scene.Drag(1.56f, -4.2f, 2.34f, -4.2f);
+            MergeFirstWord();
             Scene.Wait(3f);
             Tap("UIController.ClickCloseFinishGamePanel");
             Play(1);

@@ -236,10 +236,7 @@ namespace Game.Tests
             StartGame();
             Tap("UIGDPR.ClickAccept");
             Play(1);
-            Scene.Drag(-2.34f, -4.2f, -0.78f, -4.2f);
-            Scene.Drag(-1.56f, -4.2f, -0.78f, -4.2f);
-            Scene.Drag(-0.78f, -4.2f, 2.34f, -4.2f);
-            Scene.Drag(1.56f, -4.2f, 2.34f, -4.2f);
+            MergeFirstWord();
             Scene.Wait(3f);
             Assert.True(Shown<UISmallRating>());
             Text[] texts = Scene.Get<UISmallRating>().GetComponentsInChildren<Text>();

@@ -1,6 +1,9 @@
-// Plain stand-in for Unity's 2D physics (not the real engine): no bodies move and nothing collides;
-// colliders answer OverlapCircleAll, and each fixed step a trigger that starts to overlap another
-// enabled collider sends OnTriggerEnter2D to both objects. Shapes ignore scale and rotation.
+// Plain stand-in for Unity's 2D physics (not the real engine), only what the game's code needs: no
+// gravity or forces; MovePosition of a body that is not kinematic stops where its non-trigger
+// colliders would first overlap another body's on a layer that collides with theirs (the layer
+// matrix set through IgnoreLayerCollision); colliders answer OverlapCircleAll, and each fixed step a
+// trigger that starts to overlap another enabled collider sends OnTriggerEnter2D to both objects.
+// Shapes ignore scale and rotation.
 using System;
 using System.Collections.Generic;
 
@@ -24,7 +27,8 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
     }
 
-    /// <summary>position is the transform's world x/y; velocity is stored only.</summary>
+    /// <summary>position is the transform's world x/y; velocity is stored only. A body's colliders are
+    /// those on its object and below it without a body of their own.</summary>
     public sealed class Rigidbody2D : Component
     {
         public bool isKinematic { get; set; }
@@ -36,7 +40,7 @@ namespace UnityEngine
             set { transform.position = new Vector3(value.x, value.y, transform.position.z); }
         }
 
-        public void MovePosition(Vector2 p) { position = p; }
+        public void MovePosition(Vector2 p) { position = isKinematic ? p : Physics2D.Sweep(this, p); }
     }
 
     [Serializable]
@@ -54,6 +58,13 @@ namespace UnityEngine
     {
         private const float Eps = 1e-4f;
         private static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
+        private static readonly bool[,] ignored = new bool[32, 32];
+
+        /// <summary>Layer matrix of the project's settings: every pair collides unless set here.</summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            ignored[layer1, layer2] = ignored[layer2, layer1] = ignore;
+        }
 
         /// <summary>Enabled colliders (triggers too) of active objects on the mask's layers touching the circle.</summary>
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = -1)
@@ -80,6 +91,59 @@ namespace UnityEngine
                 }
             }
             return list;
+        }
+
+        /// <summary>
+        /// The farthest point on the way to target (checked every 0.05, then narrowed) where the body's
+        /// enabled non-trigger colliders overlap none of the others they collide with; one they
+        /// already overlap does not hold them.
+        /// </summary>
+        internal static Vector2 Sweep(Rigidbody2D body, Vector2 target)
+        {
+            List<Collider2D> cols = Live().FindAll(c => !c.isTrigger);
+            List<Collider2D> own = cols.FindAll(c => Array.IndexOf(c.GetComponentsInParent<Rigidbody2D>(), body) == 0);
+            var pairs = new List<(Collider2D, Collider2D)>();
+            foreach (Collider2D a in own)
+            {
+                foreach (Collider2D b in cols)
+                {
+                    if (!own.Contains(b) && !ignored[a.gameObject.layer, b.gameObject.layer] && !Overlap(a, b))
+                    {
+                        pairs.Add((a, b));
+                    }
+                }
+            }
+            Vector2 from = body.position;
+            Func<float, bool> clear = t =>
+            {
+                body.position = Vector2.Lerp(from, target, t);
+                return !pairs.Exists(p => Overlap(p.Item1, p.Item2));
+            };
+            int steps = (int)Math.Ceiling(Vector2.Distance(from, target) / 0.05f);
+            float lo = 0f, hi = 1f;
+            for (int i = 1; i <= steps; i++)
+            {
+                if (!clear((float)i / steps))
+                {
+                    hi = (float)i / steps;
+                    break;
+                }
+                lo = (float)i / steps;
+            }
+            for (int i = 0; i < 12 && lo < hi; i++)
+            {
+                float mid = (lo + hi) / 2f;
+                if (clear(mid))
+                {
+                    lo = mid;
+                }
+                else
+                {
+                    hi = mid;
+                }
+            }
+            body.position = from;
+            return Vector2.Lerp(from, target, lo);
         }
 
         /// <summary>Distance from the collider's shape to a point (0 inside).</summary>
@@ -143,6 +207,10 @@ namespace UnityEngine
             }
         }
 
-        internal static void Reset() { touching.Clear(); }
+        internal static void Reset()
+        {
+            touching.Clear();
+            Array.Clear(ignored, 0, ignored.Length);
+        }
     }
 }
