@@ -11,6 +11,7 @@ using net.priririx.words;
 using net.priririx.words.WWWRequest;
 using SignIn;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
@@ -189,6 +190,16 @@ namespace Game.Tests
             Console.SetOut(console);
             Assert.Contains("Ads stand-in: showed", log.ToString());
             Assert.Empty(Application.OpenedUrls);
+        }
+
+        [Fact]
+        public void MoreGamesOpensTheStorePageWhenNoAdIsReady()
+        {
+            StartGame();
+            Tap("UIGDPR.ClickAccept");
+            Advertisement.Ready = false;
+            Tap("UIMainMenu.ClickForMoreGames");
+            Assert.Single(Application.OpenedUrls, url => url.StartsWith("https://play.google.com/store/apps/dev"));
         }
 
         [Fact]
