@@ -256,6 +256,11 @@ namespace net.priririx.words
             yield return null;
             SignInStandIn<T>.GetFriends(isAlreadyInGame, offset, count, (List<Account> accounts, int total) =>
             {
+                // A failed request (nobody logged in) raises no list event, so the list asks again next time.
+                if (accounts == null)
+                {
+                    return;
+                }
                 List<VkProfile> friends = new List<VkProfile>();
                 foreach (Account account in accounts)
                 {

@@ -1,6 +1,6 @@
 // Plain stand-ins for the Facebook and VK sign-in SDKs (not the real SDKs): a login succeeds only for
-// the local account the host or a test set, the friend lists are the ones they set, invites are
-// recorded. Callbacks run at once.
+// the local account the host or a test set, the friend lists are the ones they set (a request fails
+// while nobody is logged in), invites are recorded. Callbacks run at once.
 using System;
 using System.Collections.Generic;
 
@@ -48,10 +48,15 @@ namespace SignIn
             Current = null;
         }
 
-        /// <summary>One page of a friend list and the list's total; empty when nobody is logged in.</summary>
+        /// <summary>One page of a friend list and the list's total; a failure (null, 0) when nobody is logged in.</summary>
         public static void GetFriends(bool inGame, int offset, int count, Action<List<Account>, int> callback)
         {
-            List<Account> all = Current == null ? new List<Account>() : inGame ? FriendsInGame : FriendsNotInGame;
+            if (Current == null)
+            {
+                callback(null, 0);
+                return;
+            }
+            List<Account> all = inGame ? FriendsInGame : FriendsNotInGame;
             int from = Math.Min(offset, all.Count);
             callback(all.GetRange(from, Math.Min(count, all.Count - from)), all.Count);
         }
