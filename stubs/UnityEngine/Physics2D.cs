@@ -12,9 +12,8 @@ namespace UnityEngine
     public abstract class Collider2D : Behaviour
     {
         public bool isTrigger { get; set; }
-        public Vector2 offset { get; set; }
 
-        internal Vector2 Center { get { return (Vector2)transform.position + offset; } }
+        internal Vector2 Center { get { return transform.position; } }
     }
 
     public sealed class BoxCollider2D : Collider2D
@@ -51,7 +50,6 @@ namespace UnityEngine
         public int value { get { return m_Mask; } set { m_Mask = value; } }
 
         public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-        public static implicit operator LayerMask(int value) { return new LayerMask { m_Mask = value }; }
     }
 
     public static class Physics2D
