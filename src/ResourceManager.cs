@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using net.priririx.Lang;
 using UnityEngine;
 
@@ -31,7 +32,8 @@ namespace net.priririx.words
         [SerializeField] private BonusMoneyOffer bonusMoneyOffer;
 
         private GameProcess process = GameProcess.None;
-        private GameProcess prevProcess = GameProcess.None;
+        private readonly Stack<GameProcess> prevProcesses = new Stack<GameProcess>();
+        private LanguageManager.LanguageList? levelDataLang;
 
         public AudioManager Audio { get { return audioManager; } }
         public LevelManager LevelManager { get { return levelManager; } }
@@ -127,9 +129,17 @@ namespace net.priririx.words
             }
         }
 
+        /// <summary>
+        /// Re-creates the word list only for another language than the one it was loaded for, so
+        /// the existing words keep their objects; the saved progress is loaded either way.
+        /// </summary>
         private void InitLevelData()
         {
-            levelManager.Init();
+            if (levelDataLang != LanguageManager.Instance.currentLang)
+            {
+                levelDataLang = LanguageManager.Instance.currentLang;
+                levelManager.Init();
+            }
             levelManager.LoadFromPlayerPrefs();
         }
 
@@ -138,16 +148,20 @@ namespace net.priririx.words
             InitLevelData();
         }
 
+        /// <summary>
+        /// Keeps the process it leaves on a stack, so each ChangePrevGameProcess goes back one step.
+        /// </summary>
         public void ChangeGameProcess(GameProcess newProcess)
         {
-            prevProcess = process;
+            prevProcesses.Push(process);
             process = newProcess;
             OnChangeGameProcess?.Invoke(newProcess);
         }
 
         public void ChangePrevGameProcess()
         {
-            ChangeGameProcess(prevProcess);
+            process = prevProcesses.Count > 0 ? prevProcesses.Pop() : GameProcess.None;
+            OnChangeGameProcess?.Invoke(process);
         }
 
         public void SaveAllToPlayerPrefs()

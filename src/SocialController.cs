@@ -228,7 +228,6 @@ namespace net.priririx.words
             lm.SetJsonGeUserLevelInfoToPlayerPrefs(p.GeUserLevelInfo ?? string.Empty);
             lm.SetJsonPtrbUserLevelInfoToPlayerPrefs(p.PtrbUserLevelInfo ?? string.Empty);
             lm.SetJsonTrUserLevelInfoToPlayerPrefs(p.TrUserLevelInfo ?? string.Empty);
-            lm.Init();
             lm.LoadFromPlayerPrefs();
             rm.Energy.AmuletRang = p.AmuletRang;
             PlayerPrefs.SetInt(Energy.ENERGY_AMULET, p.AmuletRang);

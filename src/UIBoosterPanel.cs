@@ -291,7 +291,7 @@ namespace net.priririx.words
                 if (ResourceManager.Instance.StepTutorial == TutorialStep.FreezeTimeBooster_3 ||
                     ResourceManager.Instance.StepTutorial == TutorialStep.PrepareFreezeTimeBooster_3)
                 {
-                    ResourceManager.Instance.StepTutorial = TutorialStep.PrepareDoubleMoney;
+                    ResourceManager.Instance.StepTutorial = TutorialStep.PrepareCastTopLetterBooster;
                 }
             }
 

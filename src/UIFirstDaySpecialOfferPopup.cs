@@ -41,7 +41,7 @@ namespace net.priririx.words
         public void ClickBuyOffer()
         {
             ResourceManager.Instance.Audio.PlaySoundEffect(SoundEffects.UIButtonClick);
-            InAppManager.Instance.BuyProductID("first_day_offer");
+            InAppManager.Instance.BuyProductID(InAppManager.FIRST_DAY_OFFER);
         }
 
         public void ClickClosePopup()

@@ -31,7 +31,7 @@ namespace net.priririx.words
             // Applies the current language right away, so the widget is correct on enable without
             // waiting for a change event.
             Instance_OnChangeLang(LanguageManager.Instance.currentLang);
-            // Slides in only while the tutorial step is neither Complete nor Gift.
+            // Slides in only while the tutorial step is neither FinishTutorial nor Gift.
             if (ResourceManager.Instance.StepTutorial != TutorialStep.FinishTutorial && ResourceManager.Instance.StepTutorial != TutorialStep.Gift)
             {
                 AnimShow();

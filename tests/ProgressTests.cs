@@ -141,7 +141,7 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(6, TutorialStep.PrepareFreezeTimeBooster, "0", "UIBoosterPanel.ClickFreeze", "tFreezeTime_", TutorialStep.PrepareDoubleMoney)]
+        [InlineData(6, TutorialStep.PrepareFreezeTimeBooster, "0", "UIBoosterPanel.ClickFreeze", "tFreezeTime_", TutorialStep.PrepareCastTopLetterBooster)]
         [InlineData(10, TutorialStep.PrepareCastTopLetterBooster, "1", "UIBoosterPanel.ClickTopCast", "tCastTopLetter_", TutorialStep.FinishTutorial)]
         public void TutorialTeachesABooster(int scoredWords, TutorialStep prepare, string id, string click, string overlay, TutorialStep end)
         {
