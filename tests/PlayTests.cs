@@ -18,7 +18,10 @@ namespace Game.Tests
         [Fact]
         public void FirstWordIsMergedOpenFinishedAndSaved()
         {
-            PlayWord(1);
+            StartGame();
+            Tap("UIGDPR.ClickAccept");
+            Bed();
+            PlayWord(1, start: false);
             Assert.Equal(6, Scene.Field.RenderLettersOnField.Count);
             // StartGenNum 0: the strip starts six letters before A and shows Z just before A.
             Assert.Equal("UVWXYZABCDEF", Strip());
@@ -46,6 +49,7 @@ namespace Game.Tests
             Assert.Equal(40, levels.Words[0].Score);
             Assert.True(levels.Words[1].IsAvailable);
             Assert.Equal(5, Scene.Resources.TotalMoney);
+            Bed();
             PlayWord(1, returning: true, start: false);
             Assert.Equal(7 * -44f, StripX());
             Assert.Equal(new[] { 1 }, Crowned().Distinct());
@@ -219,6 +223,7 @@ namespace Game.Tests
             Tap("UIGDPR.ClickAccept");
             Scene.Resources.LevelManager.SetWordScore(1, bestScore);
             // The returning player's start field, all A, merges at once: three stars' worth.
+            Bed();
             PlayWord(1, returning: true, start: false);
             Assert.True(Scene.Field.GameScore >= 48);
             Tap("UIDeveloperCanvas.FinishCurrentWord");
@@ -254,6 +259,18 @@ namespace Game.Tests
             while (atTop < 2 && losses < 6);
             Assert.True(atTop > 1);
             Assert.Equal(losses, Scene.Resources.LevelManager.Words[0].FailedAttemptsCount);
+        }
+
+        /// <summary>
+        /// Word 1 made the short word the guided field finishes in four merges (the data's word 1 takes
+        /// more than nine).
+        /// </summary>
+        private void Bed()
+        {
+            Word word = Scene.Resources.LevelManager.Words[0];
+            word.WordValue = "BED";
+            word.Letters = "BED".Select(c => new WordLetter { letterValue = c }).ToArray();
+            word.StartGenNum = 0;
         }
 
         /// <summary>

@@ -84,7 +84,8 @@ namespace Game.Tests
             Scene.Drag(-1.56f, -4.2f, -0.78f, -4.2f);
             Scene.Drag(-0.78f, -4.2f, 2.34f, -4.2f);
             Scene.Drag(1.56f, -4.2f, 2.34f, -4.2f);
-            Scene.Wait(3f);
+            MatchUntil(TutorialStep.NoTutorialInGame);
+            Finish();
             Tap("UIController.ClickCloseFinishGamePanel");
             Play(1);
             Scene.Wait(1f);

@@ -105,7 +105,7 @@ namespace Game.Tests
             Assert.Equal("Русский", Part<Text>(button, "langText").text);
             Assert.Equal("ruFlag", Part<Image>(button, "flagImage").sprite.name);
             Assert.Equal("_RULevelData", Levels.CurrLevelData.name);
-            Assert.InRange(Levels.Words[0].WordValue[0], 'А', 'Я');
+            Assert.Equal("ЁЖИК", Levels.Words[0].WordValue);
             Assert.Equal(0, Levels.Words[0].Score);
             Assert.False(Levels.Words[1].IsAvailable);
             Assert.True(Scene.TapMap(1));
@@ -115,7 +115,7 @@ namespace Game.Tests
             Scene.Wait(1f);
 
             ChangeLanguage("EN");
-            Assert.Equal("BED", Levels.Words[0].WordValue);
+            Assert.Equal("MILL", Levels.Words[0].WordValue);
             Assert.Equal(120, Levels.Words[0].Score);
             Assert.True(Levels.Words[1].IsAvailable);
             Assert.Equal("enFlag", Part<Image>(button, "flagImage").sprite.name);
@@ -178,12 +178,12 @@ namespace Game.Tests
         {
             StartGame();
             Tap("UIGDPR.ClickAccept");
-            Progress(8, 30);
+            Progress(8, 40);
             OpenCard(1);
             UICardWord card = Scene.Get<UICardWord>();
-            Assert.Equal("BED", Part<Text>(card, "titleText").text);
+            Assert.Equal("MILL", Part<Text>(card, "titleText").text);
             Assert.Same(Levels.Words[0].SpriteActive, Part<Image>(card, "wordImage").sprite);
-            Assert.Equal("30", Part<Text>(card, "scoreText").text);
+            Assert.Equal("40", Part<Text>(card, "scoreText").text);
             Assert.Equal(new[] { "activeSprite", "activeSprite", "noActiveSprite" },
                 Enumerable.Range(0, 3).Select(i => Part<Image>(card, "scoreImages_" + i).sprite.name));
             Tap("UIController.ClickToMap");
@@ -236,10 +236,8 @@ namespace Game.Tests
             StartGame();
             Tap("UIGDPR.ClickAccept");
             Play(1);
-            Scene.Drag(-2.34f, -4.2f, -0.78f, -4.2f);
-            Scene.Drag(-1.56f, -4.2f, -0.78f, -4.2f);
-            Scene.Drag(-0.78f, -4.2f, 2.34f, -4.2f);
-            Scene.Drag(1.56f, -4.2f, 2.34f, -4.2f);
+            TapDeveloper(10);
+            Tap("UIDeveloperCanvas.FinishCurrentWord");
             Scene.Wait(3f);
             Assert.True(Shown<UISmallRating>());
             Text[] texts = Scene.Get<UISmallRating>().GetComponentsInChildren<Text>();
@@ -349,22 +347,22 @@ namespace Game.Tests
             Assert.Equal(stars, levels.CalculationStars(word, score));
         }
 
-        // BED: the highest letter E (weight 4) from StartGenNum 0 gives delta 5; with E open, D gives 4.
+        // MILL: the highest letter M (weight 12) from StartGenNum 6 gives delta 7; with M open, L gives 6.
         [Theory]
-        [InlineData(3, false, 240, 360)]
-        [InlineData(-1, false, 240, 360)]
-        [InlineData(2, false, 190, 285)]
-        [InlineData(1, false, 16, 190)]
+        [InlineData(3, false, 350, 525)]
+        [InlineData(-1, false, 350, 525)]
+        [InlineData(2, false, 280, 420)]
+        [InlineData(1, false, 16, 280)]
         [InlineData(0, false, 0, 1)]
-        [InlineData(3, true, 188, 282)]
-        public void CoinRewardStaysInTheRangeOfItsStars(int stars, bool openE, int min, int maxExclusive)
+        [InlineData(3, true, 294, 441)]
+        public void CoinRewardStaysInTheRangeOfItsStars(int stars, bool openM, int min, int maxExclusive)
         {
             StartGame();
-            Word bed = (Word)Levels.Words[0].Clone();
-            bed.Letters[1].isOpen = openE;
+            Word mill = (Word)Levels.Words[0].Clone();
+            mill.Letters[0].isOpen = openM;
             for (int i = 0; i < 300; i++)
             {
-                Assert.InRange(Levels.CalculationRndScoreByStars(bed, stars), min, maxExclusive - 1);
+                Assert.InRange(Levels.CalculationRndScoreByStars(mill, stars), min, maxExclusive - 1);
             }
         }
 
