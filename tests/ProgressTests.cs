@@ -141,6 +141,51 @@ namespace Game.Tests
             Assert.Equal(new[] { TutorialStep.RockBunch, TutorialStep.ChestBunch, TutorialStep.Energy_1, TutorialStep.ShopMoney, TutorialStep.Energy_2, TutorialStep.PrepareFreezeTimeBooster }, steps);
         }
 
+        [Fact]
+        public void GuidedFirstGameEndsItsStepBeforeTheFinishPopup()
+        {
+            Begin(0, TutorialStep.SelectLevel);
+            Play(0);
+            AssertShown(TutorialStep.ActiveGame, "tActiveGame");
+            Scene.Drag(-2.34f, -4.2f, -0.78f, -4.2f);
+            Scene.Drag(-1.56f, -4.2f, -0.78f, -4.2f);
+            Scene.Drag(-0.78f, -4.2f, 2.34f, -4.2f);
+            Scene.Drag(1.56f, -4.2f, 2.34f, -4.2f);
+            MatchUntil(TutorialStep.NoTutorialInGame);
+            Assert.Equal(GameProcess.Active, Res.Process);
+            for (int i = 0; i < 10; i++)
+            {
+                Tap("UIDeveloperCanvas.ClickForOpenDeveloperPanel");
+            }
+            Tap("UIDeveloperCanvas.FinishCurrentWord");
+            Scene.Wait(3f);
+            Assert.Equal(GameProcess.FinishLevel, Res.Process);
+            Assert.DoesNotContain("tActiveGame", Scene.Show().Split('\n')[2].Split(' '));
+        }
+
+        [Fact]
+        public void TutorialWalksFromTheFreezeStepsThroughTheTopLetterStepsToFinishTutorial()
+        {
+            Begin(10, TutorialStep.FreezeTimeBooster_3);
+            Res.BFreezeTime.Count = 1;
+            Play(10);
+            Tap("UIBoosterPanel.ClickFreeze");
+            Tap("UIController.ClickPauseGame");
+            Tap("UIController.ClickPlayGame", "0");
+            Scene.Wait(2f);
+            AssertShown(TutorialStep.CastTopLetterBooster_1, "tCastTopLetter_1");
+            Tap("UIBoosterPanel.ClickTopCast");
+            AssertShown(TutorialStep.CastTopLetterBooster_2, "tCastTopLetter_2");
+            // The shop's free booster, set here: its rows are being reworked.
+            Res.BCastTopLetter.Count = 1;
+            Res.StepTutorial = TutorialStep.PrepareCastTopLetterBooster_3;
+            Tap("UIController.ClickCloseSettingsPanel");
+            MatchUntil(TutorialStep.CastTopLetterBooster_3);
+            AssertShown(TutorialStep.CastTopLetterBooster_3, "tCastTopLetter_3");
+            Tap("UIBoosterPanel.ClickTopCast");
+            Assert.Equal(new[] { TutorialStep.FreezeTimeBooster_3, TutorialStep.PrepareCastTopLetterBooster, TutorialStep.CastTopLetterBooster_1, TutorialStep.CastTopLetterBooster_2, TutorialStep.PrepareCastTopLetterBooster_3, TutorialStep.CastTopLetterBooster_3, TutorialStep.FinishTutorial }, steps);
+        }
+
         [Theory]
         [InlineData(6, TutorialStep.PrepareFreezeTimeBooster, "0", "UIBoosterPanel.ClickFreeze", "tFreezeTime_", TutorialStep.PrepareCastTopLetterBooster)]
         [InlineData(10, TutorialStep.PrepareCastTopLetterBooster, "1", "UIBoosterPanel.ClickTopCast", "tCastTopLetter_", TutorialStep.FinishTutorial)]

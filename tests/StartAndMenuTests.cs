@@ -145,6 +145,39 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MapFindsItsWordsAfterTheSameLanguageIsChosenAgain()
+        {
+            StartGame();
+            Tap("UIGDPR.ClickAccept");
+            Progress(3);
+            ChangeLanguage("EN");
+            Play(4);
+            Assert.Equal(GameProcess.Active, Scene.Resources.Process);
+            Assert.Equal(Levels.Words[3].WordId, Scene.Field.CurrentWord.WordId);
+        }
+
+        [Fact]
+        public void EachCloseGoesBackOneStep()
+        {
+            StartGame();
+            Tap("UIGDPR.ClickAccept");
+            Scene.Resources.Energy.Value = 5f;
+            Tap("UIController.ClickToMap");
+            Scene.Wait(1f);
+            Tap("UIController.ClickEnergyPanel");
+            Scene.Wait(1f);
+            Tap("UIEnergyPanel.ClickRecoveryEnergy");
+            Scene.Wait(1f);
+            Assert.Equal(GameProcess.ShopMoney, Scene.Resources.Process);
+            Tap("UIController.ClickCloseMoneyShop");
+            Scene.Wait(1f);
+            Assert.Equal(GameProcess.EnergyPanel, Scene.Resources.Process);
+            Tap("UIController.ClickCloseEnergyPanel");
+            Scene.Wait(1f);
+            Assert.Equal(GameProcess.Map, Scene.Resources.Process);
+        }
+
+        [Fact]
         public void MapShowsStatesStarsScrollsToTheCurrentWordAndOpensItsCard()
         {
             StartGame();

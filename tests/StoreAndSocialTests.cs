@@ -321,6 +321,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MapFindsItsWordsAfterAServerRead()
+        {
+            string url = StartServer();
+            VkStandIn.LocalAccount = Player;
+            StartGame(url);
+            Tap("UIGDPR.ClickAccept");
+            Scene.Resources.LevelManager.SetWordScore(1, 40);
+            Scene.Resources.LevelManager.SetAvailableNextWord(1);
+            Tap("UIController.ClickToMap");
+            Scene.Wait(1f);
+            Tap("UIController.ClickVkLogin");
+            Until(() => server.VkUsers.ContainsKey("1001"));
+            Tap("UIController.ClickVkLogout");
+            Tap("UIController.ClickVkLogin");
+            Until(() => !SocialNetworkManager.Instance.VkController.IsLoading && SocialNetworkManager.Instance.VkController.IsAuthorized);
+            Assert.True(Scene.TapMap(2));
+            Scene.Wait(1f);
+            Tap("UIController.ClickPlayGame", "0");
+            Scene.Wait(2f);
+            Assert.Equal(GameProcess.Active, Scene.Resources.Process);
+            Assert.Equal(Scene.Resources.LevelManager.Words[1].WordId, Scene.Field.CurrentWord.WordId);
+        }
+
+        [Fact]
         public void ProgressOnTheServerComesBackInAFreshGame()
         {
             string url = StartServer();
