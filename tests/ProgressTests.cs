@@ -81,7 +81,8 @@ namespace Game.Tests
             Scene.Wait(2f);
             AssertShown(TutorialStep.ActiveGame, "tActiveGame");
             MergeFirstWord();
-            Scene.Wait(3f);
+            MatchUntil(TutorialStep.NoTutorialInGame);
+            Finish();
             Tap("UIController.ClickCloseFinishGamePanel");
             Play(1);
             Scene.Wait(1f);
@@ -137,8 +138,45 @@ namespace Game.Tests
             Assert.Equal(new[] { TutorialStep.RockBunch, TutorialStep.ChestBunch, TutorialStep.Energy_1, TutorialStep.ShopMoney, TutorialStep.Energy_2, TutorialStep.PrepareFreezeTimeBooster }, steps);
         }
 
+        [Fact]
+        public void GuidedFirstGameEndsItsStepBeforeTheFinishPopup()
+        {
+            Begin(0, TutorialStep.SelectLevel);
+            Play(0);
+            AssertShown(TutorialStep.ActiveGame, "tActiveGame");
+            MergeFirstWord();
+            MatchUntil(TutorialStep.NoTutorialInGame);
+            Assert.Equal(GameProcess.Active, Res.Process);
+            Finish();
+            Assert.Equal(GameProcess.FinishLevel, Res.Process);
+            Assert.DoesNotContain("tActiveGame", Scene.Show().Split('\n')[2].Split(' '));
+        }
+
+        [Fact]
+        public void TutorialWalksFromTheFreezeStepsThroughTheTopLetterStepsToFinishTutorial()
+        {
+            Begin(10, TutorialStep.FreezeTimeBooster_3);
+            Res.BFreezeTime.Count = 1;
+            Play(10);
+            Tap("UIBoosterPanel.ClickFreeze");
+            Tap("UIController.ClickPauseGame");
+            Tap("UIController.ClickPlayGame", "0");
+            Scene.Wait(2f);
+            AssertShown(TutorialStep.CastTopLetterBooster_1, "tCastTopLetter_1");
+            Tap("UIBoosterPanel.ClickTopCast");
+            AssertShown(TutorialStep.CastTopLetterBooster_2, "tCastTopLetter_2");
+            // The shop's free booster, set here: its rows are being reworked.
+            Res.BCastTopLetter.Count = 1;
+            Res.StepTutorial = TutorialStep.PrepareCastTopLetterBooster_3;
+            Tap("UIController.ClickCloseSettingsPanel");
+            MatchUntil(TutorialStep.CastTopLetterBooster_3);
+            AssertShown(TutorialStep.CastTopLetterBooster_3, "tCastTopLetter_3");
+            Tap("UIBoosterPanel.ClickTopCast");
+            Assert.Equal(new[] { TutorialStep.FreezeTimeBooster_3, TutorialStep.PrepareCastTopLetterBooster, TutorialStep.CastTopLetterBooster_1, TutorialStep.CastTopLetterBooster_2, TutorialStep.PrepareCastTopLetterBooster_3, TutorialStep.CastTopLetterBooster_3, TutorialStep.FinishTutorial }, steps);
+        }
+
         [Theory]
-        [InlineData(6, TutorialStep.PrepareFreezeTimeBooster, "0", "UIBoosterPanel.ClickFreeze", "tFreezeTime_", TutorialStep.PrepareDoubleMoney)]
+        [InlineData(6, TutorialStep.PrepareFreezeTimeBooster, "0", "UIBoosterPanel.ClickFreeze", "tFreezeTime_", TutorialStep.PrepareCastTopLetterBooster)]
         [InlineData(10, TutorialStep.PrepareCastTopLetterBooster, "1", "UIBoosterPanel.ClickTopCast", "tCastTopLetter_", TutorialStep.FinishTutorial)]
         public void TutorialTeachesABooster(int scoredWords, TutorialStep prepare, string id, string click, string overlay, TutorialStep end)
         {
