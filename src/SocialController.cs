@@ -17,7 +17,6 @@ namespace net.priririx.words
     {
         private VkProfile profile;
         private bool isLoading;
-        private bool isHavePublishPerm;
 
         public event Action OnLoginGame;
         public event Action OnLogoutGame;
@@ -35,7 +34,7 @@ namespace net.priririx.words
         public bool IsIssetAccessToken { get { return PlayerPrefs.HasKey(PrefsKey + "_TOKEN"); } }
         public object Profile { get { return profile; } }
         public bool IsAllowShareToFeed { get; set; }
-        public bool IsHavePublishPerm { get { return isHavePublishPerm; } }
+        public bool IsHavePublishPerm { get { return false; } }
 
         /// <summary>
         /// Prefix of the saved token, id and name.
@@ -77,19 +76,8 @@ namespace net.priririx.words
             }
         }
 
-        /// <summary>
-        /// Signs in as the saved player without the network or the server.
-        /// </summary>
         public void OfflineLogin()
         {
-            if (PlayerPrefs.HasKey(PrefsKey + "_ID"))
-            {
-                SetProfile(PlayerPrefs.GetString(PrefsKey + "_ID"), PlayerPrefs.GetString(PrefsKey + "_NAME"));
-                if (OnLoginGame != null)
-                {
-                    OnLoginGame();
-                }
-            }
         }
 
         public void Logout()
@@ -140,7 +128,6 @@ namespace net.priririx.words
 
         public void RequestPublishPerm()
         {
-            isHavePublishPerm = true;
         }
 
         /// <summary>
@@ -176,7 +163,6 @@ namespace net.priririx.words
 
         public void PopInfo()
         {
-            PopInfo(null);
         }
 
         /// <summary>
@@ -275,22 +261,13 @@ namespace net.priririx.words
             });
         }
 
-        /// <summary>
-        /// The general invite (no friend chosen) is recorded with a null id.
-        /// </summary>
         public void InviteFriends()
         {
-            Invite(null, null);
         }
 
         public void InviteFriend(long friendId, object[] data)
         {
-            Invite(friendId.ToString(), data);
-        }
-
-        private void Invite(string friendId, object[] data)
-        {
-            SignInStandIn<T>.Invite(friendId, (bool ok) =>
+            SignInStandIn<T>.Invite(friendId.ToString(), (bool ok) =>
             {
                 Action<object[]> result = ok ? OnInviteFriendComplete : OnInviteFriendFailed;
                 if (result != null)
@@ -302,15 +279,10 @@ namespace net.priririx.words
 
         public void JoinGroup(long groupId)
         {
-            if (OnJoinGroupComplete != null)
-            {
-                OnJoinGroupComplete(groupId);
-            }
         }
 
         public void ShareToFeed(string spriteName)
         {
-            Debug.Log("ShareToFeed " + spriteName);
         }
     }
 }

@@ -91,10 +91,9 @@ namespace UnityEngine
     public sealed class ParticleSystem : Component
     {
         public Color startColor { get; set; } = Color.white;
-        public bool isPlaying { get; private set; }
 
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { }
+        public void Stop() { }
     }
 
     public sealed class Canvas : Behaviour
