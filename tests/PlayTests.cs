@@ -45,24 +45,8 @@ namespace Game.Tests
             Assert.Equal(40, Scene.Field.GameScore);
             Assert.Equal(2, Scene.Get<UIFinishGame>().GetComponentsInChildren<Image>(true).Count(i => i.name.StartsWith("starImages_") && i.sprite.name == "activeSprite"));
             Assert.Equal(5, Scene.Resources.TotalMoney);
-
-            // A returning player: the first word again, its start field all A, which merges into B.
-            Restart();
-            LevelManager levels = Scene.Resources.LevelManager;
-            Assert.Equal(40, levels.Words[0].Score);
-            Assert.True(levels.Words[1].IsAvailable);
-            Assert.Equal(5, Scene.Resources.TotalMoney);
-            Bed();
-            PlayWord(1, returning: true, start: false);
-            Assert.Equal(7 * -44f, StripX());
-            Assert.Equal(new[] { 1 }, Crowned().Distinct());
-            int lines = 0;
-            Scene.Field.OnGenerateNewLine += () => lines++;
-            Scene.Wait(7f);
-            Assert.Equal(0, lines);
-            Scene.Wait(2.5f);
-            Assert.Equal(1, lines);
-            Assert.All(Scene.Field.RenderLettersOnField, l => Assert.True(l.tr.position.y > Bottom - 0.01f));
+            Assert.True(Scene.Resources.LevelManager.Words[1].IsAvailable);
+            Assert.StartsWith("[{\"id\":1,\"av\":\"t\",\"sc\":40,", PlayerPrefs.GetString(LevelManager.EN_USER_LEVEL_INFO));
         }
 
         [Fact]

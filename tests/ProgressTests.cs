@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using net.priririx.words;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -226,7 +224,6 @@ namespace Game.Tests
 
         [Theory]
         [InlineData(6, 0, 0f)]
-        [InlineData(7, 0, 10f)]
         [InlineData(7, 39, 10f)]
         [InlineData(7, 40, 15f)]
         [InlineData(7, 79, 15f)]

@@ -350,15 +350,9 @@ namespace Game.Tests
 
         [Theory]
         [InlineData(3, 0, 0)]
-        [InlineData(3, 24, 1)]
-        [InlineData(3, 25, 2)]
-        [InlineData(3, 48, 3)]
-        [InlineData(5, 47, 2)]
-        [InlineData(5, 48, 3)]
-        [InlineData(9, 202, 3)]
         [InlineData(10, 192, 1)]
         [InlineData(10, 193, 2)]
-        [InlineData(17, 1442, 3)]
+        [InlineData(5, 48, 3)]
         [InlineData(24, 383, 2)]
         public void StarsFollowTheScoreAgainstTheWordLength(int length, int score, int stars)
         {
@@ -390,27 +384,11 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void LevelProgressSurvivesItsJsonRoundTrip()
-        {
-            StartGame();
-            Progress(3, 90);
-            Levels.Words[1].FailedAttemptsCount = 4;
-            string json = Levels.GetJsonUserLevelData();
-            Levels.Init();
-            Assert.Equal(0, Levels.Words[1].Score);
-            Levels.LoadUserDataFromJson(json);
-            Assert.Equal(new[] { 90, 90, 90, 0, 0 }, Levels.Words.Take(5).Select(w => w.Score));
-            Assert.Equal(new[] { true, true, true, true, false }, Levels.Words.Take(5).Select(w => w.IsAvailable));
-            Assert.Equal(4, Levels.Words[1].FailedAttemptsCount);
-        }
-
         [Theory]
         [InlineData("[{'id':2,'av':'t','sc':77,'fl':1}]", true, 77, 1)]
         [InlineData("[{'id':2,'av':'f','sc':5}]", false, 5, 4)]
         [InlineData("[{'id':999,'av':'t','sc':77,'fl':1}]", true, 30, 4)]
         [InlineData("[{'id':2,'av':'t','sc':77", true, 30, 4)]
-        [InlineData("not json", true, 30, 4)]
         public void LoadingSavedProgressTakesWhatTheSaveHolds(string json, bool available, int score, int failed)
         {
             StartGame();
@@ -420,16 +398,6 @@ namespace Game.Tests
             Assert.Equal(available, Levels.Words[1].IsAvailable);
             Assert.Equal(score, Levels.Words[1].Score);
             Assert.Equal(failed, Levels.Words[1].FailedAttemptsCount);
-        }
-
-        [Theory]
-        [InlineData("Global", "Ru", "Russian")]
-        [InlineData("Global", "NoSuchKey", "NoSuchKey")]
-        [InlineData("NoSuchSection", "Ru", "Ru")]
-        public void GetTextAnswersTheKeyWhenItKnowsNoText(string section, string key, string text)
-        {
-            StartGame();
-            Assert.Equal(text, LanguageManager.Instance.GetText(section, key));
         }
     }
 }

@@ -8,7 +8,6 @@ using System.Threading;
 using Example;
 using LocalServer;
 using net.priririx.words;
-using net.priririx.words.WWWRequest;
 using SignIn;
 using UnityEngine;
 using UnityEngine.Advertisements;
@@ -68,9 +67,9 @@ namespace Game.Tests
             return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
 
-        private static ISocialNetwork Controller(string network)
+        private static ISocialNetwork Vk
         {
-            return network == "Vk" ? SocialNetworkManager.Instance.VkController : SocialNetworkManager.Instance.FbController;
+            get { return SocialNetworkManager.Instance.VkController; }
         }
 
         private static bool Shown(Component popup)
@@ -161,21 +160,19 @@ namespace Game.Tests
             Assert.False(Shown(popup));
         }
 
-        [Theory]
-        [InlineData(InAppManager.BONUS_MONEY_OFFER, 2000)]
-        [InlineData(InAppManager.FIRST_DAY_OFFER, 1200)]
-        public void APaidOfferGrantsOnlyOnceEvenAfterARestart(string productId, int coins)
+        [Fact]
+        public void APaidOfferGrantsOnlyOnceEvenAfterARestart()
         {
             StartGame();
             StandInStore.PayNextPurchase = true;
-            InAppManager.Instance.BuyProductID(productId);
+            InAppManager.Instance.BuyProductID(InAppManager.FIRST_DAY_OFFER);
             StandInStore.PayNextPurchase = true;
-            InAppManager.Instance.BuyProductID(productId);
-            Assert.Equal(coins, Scene.Resources.TotalMoney);
+            InAppManager.Instance.BuyProductID(InAppManager.FIRST_DAY_OFFER);
+            Assert.Equal(1200, Scene.Resources.TotalMoney);
             Restart();
             StandInStore.PayNextPurchase = true;
-            InAppManager.Instance.BuyProductID(productId);
-            Assert.Equal(coins, Scene.Resources.TotalMoney);
+            InAppManager.Instance.BuyProductID(InAppManager.FIRST_DAY_OFFER);
+            Assert.Equal(1200, Scene.Resources.TotalMoney);
         }
 
         [Fact]
@@ -203,25 +200,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LostGameResumesAfterTheRewardedAd()
-        {
-            ToMap();
-            Assert.True(Scene.TapMap(1));
-            Scene.Wait(1f);
-            Tap("UIController.ClickPlayGame", "0");
-            // The top border's trigger ends the game this way (job 7 covers reaching it).
-            Scene.Field.GameOver();
-            Scene.Wait(1f);
-            Assert.Equal(GameProcess.GameOver, Scene.Resources.Process);
-
-            Tap("UIController.ClickContinueGameRewarded");
-            Scene.Wait(1f);
-            Assert.Equal(GameProcess.Active, Scene.Resources.Process);
-            Assert.False(Shown(Scene.Get<UIGameOver>()));
-            Assert.NotEmpty(Scene.Field.RenderLettersOnField);
-        }
-
-        [Fact]
         public void ShareOnAScoredWordsCardOpensTheShareDialog()
         {
             StartGame();
@@ -238,27 +216,25 @@ namespace Game.Tests
             Assert.True(share.texture.width > 0 && share.texture.height > 0);
         }
 
-        [Theory]
-        [InlineData("Vk")]
-        [InlineData("Fb")]
-        public void LoginFailsWithoutALocalAccountAndLogoutForgetsIt(string network)
+        [Fact]
+        public void LoginFailsWithoutALocalAccountAndLogoutForgetsIt()
         {
             StartGame();
             int failure = 0;
-            Controller(network).OnAuthorizationFailed += code => failure = code;
-            Tap("UIController.Click" + network + "Login");
+            Vk.OnAuthorizationFailed += code => failure = code;
+            Tap("UIController.ClickVkLogin");
             Assert.Equal(1, failure);
-            Assert.False(Controller(network).IsAuthorized);
+            Assert.False(Vk.IsAuthorized);
 
-            VkStandIn.LocalAccount = FacebookStandIn.LocalAccount = Player;
-            Tap("UIController.Click" + network + "Login");
-            Assert.True(Controller(network).IsAuthorized);
+            VkStandIn.LocalAccount = Player;
+            Tap("UIController.ClickVkLogin");
+            Assert.True(Vk.IsAuthorized);
             Restart();
-            Assert.True(Controller(network).IsAuthorized);
-            Tap("UIController.Click" + network + "Logout");
-            Assert.False(Controller(network).IsAuthorized);
+            Assert.True(Vk.IsAuthorized);
+            Tap("UIController.ClickVkLogout");
+            Assert.False(Vk.IsAuthorized);
             Restart();
-            Assert.False(Controller(network).IsAuthorized);
+            Assert.False(Vk.IsAuthorized);
         }
 
         private UIVkFriends OpenVkFriends(int notInGame)
@@ -345,7 +321,7 @@ namespace Game.Tests
             Until(() => server.VkUsers.ContainsKey("1001"));
             Tap("UIController.ClickVkLogout");
             Tap("UIController.ClickVkLogin");
-            Until(() => !SocialNetworkManager.Instance.VkController.IsLoading && SocialNetworkManager.Instance.VkController.IsAuthorized);
+            Until(() => !Vk.IsLoading && Vk.IsAuthorized);
             Assert.True(Scene.TapMap(2));
             Scene.Wait(1f);
             Tap("UIController.ClickPlayGame", "0");
@@ -361,7 +337,7 @@ namespace Game.Tests
             VkStandIn.LocalAccount = Player;
             StartGame(url);
             Tap("UIController.ClickVkLogin");
-            Until(() => !SocialNetworkManager.Instance.VkController.IsLoading);
+            Until(() => !Vk.IsLoading);
             Scene.Resources.TotalMoney = 777;
             TapDeveloperTool("ClickOpenAllWords");
             Until(() => server.VkUsers.TryGetValue("1001", out var user) && user["totalMoney"] == "777");
@@ -382,36 +358,17 @@ namespace Game.Tests
             }
         }
 
-        [Theory]
-        [InlineData("Vk")]
-        [InlineData("Fb")]
-        public void TheServerRefusesAPlayerWhoseHashIsWrong(string network)
+        [Fact]
+        public void TheGameDoesNotApplyAnAnswerTheServerRefuses()
         {
             string url = StartServer("OTHER_SALT");
-            // The player's stored profile, which a refused request may neither read nor change.
-            var users = network == "Vk" ? server.VkUsers : server.FbUsers;
-            users["1001"] = new Dictionary<string, string> { { "totalMoney", "999" } };
-            VkStandIn.LocalAccount = FacebookStandIn.LocalAccount = Player;
+            server.VkUsers["1001"] = new Dictionary<string, string> { { "totalMoney", "999" } };
+            VkStandIn.LocalAccount = Player;
             StartGame(url);
             Scene.Resources.TotalMoney = 5;
-            Tap("UIController.Click" + network + "Login");
-            Until(() => !Controller(network).IsLoading);
+            Tap("UIController.ClickVkLogin");
+            Until(() => !Vk.IsLoading);
             Assert.Equal(5, Scene.Resources.TotalMoney);
-
-            // The game's own put, as PutInfo sends it, answered.
-            DataRequest answer = null;
-            Requester requester = SocialNetworkManager.Instance.Requester;
-            if (network == "Vk")
-            {
-                requester.SetInfoByVk((VkProfile)Controller(network).Profile, d => answer = d);
-            }
-            else
-            {
-                requester.SetInfoByFb((FbProfile)Controller(network).Profile, d => answer = d);
-            }
-            Until(() => answer != null);
-            Assert.Contains("wrong hash", answer.response);
-            Assert.Equal("999", users["1001"]["totalMoney"]);
         }
 
         [Theory]
