@@ -693,24 +693,29 @@ namespace Example
         }
 
         /// <summary>
-        /// A touch drag on the field from one world point to another.
+        /// A touch drag on the field through the world points x1, y1, x2, y2, ..., as a finger goes
+        /// round the unequal tiles that stop the dragged one.
         /// </summary>
-        public void Drag(float x1, float y1, float x2, float y2)
+        public void Drag(params float[] xy)
         {
             PointerEventData data = new PointerEventData(null);
-            Vector3 from = new Vector3(x1, y1, 0f);
-            Vector3 to = new Vector3(x2, y2, 0f);
+            Vector3 from = new Vector3(xy[0], xy[1], 0f);
             Input.mousePosition = Camera.main.WorldToScreenPoint(from);
             data.position = Input.mousePosition;
             Field.OnBeginDrag(data);
             Engine.Frame();
-            for (int step = 1; step <= 10; step++)
+            for (int i = 2; i + 1 < xy.Length; i += 2)
             {
-                Input.mousePosition = Camera.main.WorldToScreenPoint(Vector3.Lerp(from, to, step / 10f));
-                data.position = Input.mousePosition;
-                Field.OnDrag(data);
-                Engine.Frame();
-                Engine.Frame();
+                Vector3 to = new Vector3(xy[i], xy[i + 1], 0f);
+                for (int step = 1; step <= 10; step++)
+                {
+                    Input.mousePosition = Camera.main.WorldToScreenPoint(Vector3.Lerp(from, to, step / 10f));
+                    data.position = Input.mousePosition;
+                    Field.OnDrag(data);
+                    Engine.Frame();
+                    Engine.Frame();
+                }
+                from = to;
             }
             Engine.Run(0.2f);
             Field.OnEndDrag(data);

@@ -9,7 +9,7 @@ namespace Example
 {
     public static class Program
     {
-        private const string Help = "commands: tap <Component>.<Method> [arg] | tap <Component>.<buttonField> [row] | tap-map <level> | restart [<prefs file>] | drag <x1> <y1> <x2> <y2> | key <KeyCode> | wait <seconds> | show | quit";
+        private const string Help = "commands: tap <Component>.<Method> [arg] | tap <Component>.<buttonField> [row] | tap-map <level> | restart [<prefs file>] | drag <x1> <y1> <x2> <y2> [<x3> <y3> ...] | key <KeyCode> | wait <seconds> | show | quit";
 
         public static int Main(string[] args)
         {
@@ -54,7 +54,11 @@ namespace Example
                             Console.Write(scene.Show());
                             break;
                         case "drag":
-                            scene.Drag(Number(words[1]), Number(words[2]), Number(words[3]), Number(words[4]));
+                            if (words.Length < 5 || words.Length % 2 == 0)
+                            {
+                                throw new FormatException();
+                            }
+                            scene.Drag(Array.ConvertAll(words[1..], Number));
                             Console.WriteLine("ok");
                             break;
                         case "key":

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Example;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -55,38 +54,14 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Drags a tile through the points (x, y, x, y, ...), as a finger goes round the unequal tiles
-        /// that stop it; Scene.Drag goes straight.
-        /// </summary>
-        protected void DragVia(params float[] xy)
-        {
-            PointerEventData pointer = new PointerEventData(null);
-            for (int i = 0; i < xy.Length; i += 2)
-            {
-                Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(xy[i], xy[i + 1], 0f));
-                if (i == 0)
-                {
-                    Scene.Field.OnBeginDrag(pointer);
-                }
-                else
-                {
-                    Scene.Field.OnDrag(pointer);
-                }
-                Scene.Wait(0.3f);
-            }
-            Scene.Field.OnEndDrag(pointer);
-            Scene.Wait(1f);
-        }
-
-        /// <summary>
         /// Merges the first word's field (bottom line A B A . . D C, E over the C) up to E on the bottom line.
         /// </summary>
         protected void MergeFirstWord()
         {
-            DragVia(-2.34f, -4.2f, -2.34f, -3.42f, -0.78f, -3.42f, -0.78f, -4.2f);
+            Scene.Drag(-2.34f, -4.2f, -2.34f, -3.42f, -0.78f, -3.42f, -0.78f, -4.2f);
             Scene.Drag(-1.56f, -4.2f, -0.78f, -4.2f);
             Scene.Drag(2.34f, -3.42f, 0.78f, -3.42f);
-            DragVia(-0.78f, -4.2f, -0.78f, -3.42f, 2.34f, -3.42f, 2.34f, -4.2f);
+            Scene.Drag(-0.78f, -4.2f, -0.78f, -3.42f, 2.34f, -3.42f, 2.34f, -4.2f);
             Scene.Drag(1.56f, -4.2f, 2.34f, -4.2f);
         }
 

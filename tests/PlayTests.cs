@@ -30,12 +30,12 @@ namespace Game.Tests
 
             // An unequal tile stops a dragged one, so the drags go round: A over B onto A, the E aside,
             // C over the others onto C.
-            DragVia(-2.34f, Bottom, -2.34f, Bottom + 0.78f, -0.78f, Bottom + 0.78f, -0.78f, Bottom);
+            Scene.Drag(-2.34f, Bottom, -2.34f, Bottom + 0.78f, -0.78f, Bottom + 0.78f, -0.78f, Bottom);
             Assert.Equal(10, Scene.Field.GameScore);
             Assert.Equal("Bed", Opened());
             Scene.Drag(-1.56f, Bottom, -0.78f, Bottom);
             Scene.Drag(2.34f, Bottom + 0.78f, 0.78f, Bottom + 0.78f);
-            DragVia(-0.78f, Bottom, -0.78f, Bottom + 0.78f, 2.34f, Bottom + 0.78f, 2.34f, Bottom);
+            Scene.Drag(-0.78f, Bottom, -0.78f, Bottom + 0.78f, 2.34f, Bottom + 0.78f, 2.34f, Bottom);
             Assert.Equal("BeD", Opened());
             Scene.Drag(1.56f, Bottom, 2.34f, Bottom);
             Scene.Wait(2f);
@@ -56,7 +56,7 @@ namespace Game.Tests
             Scene.Drag(-1.56f, Bottom, -0.78f, Bottom);
             Assert.Contains("-4.20 | A B A . . D C", Scene.ShowField());
             // A over B onto A, then the same drag of B onto the B it made.
-            DragVia(-2.34f, Bottom, -2.34f, Bottom + 0.78f, -0.78f, Bottom + 0.78f, -0.78f, Bottom);
+            Scene.Drag(-2.34f, Bottom, -2.34f, Bottom + 0.78f, -0.78f, Bottom + 0.78f, -0.78f, Bottom);
             Scene.Drag(-1.56f, Bottom, -0.78f, Bottom);
             Assert.Contains("-4.20 | . . C . . D C", Scene.ShowField());
         }
@@ -317,7 +317,7 @@ namespace Game.Tests
             Scene.Field.OnChangeGameScore += s => points = points == 0 ? s : points;
             // Over the special tile, which stops the free one, onto the bunched tile.
             float over = free.tr.position.y + 0.78f;
-            DragVia(free.tr.position.x, free.tr.position.y, free.tr.position.x, over, bunched.tr.position.x, over, bunched.tr.position.x, bunched.tr.position.y);
+            Scene.Drag(free.tr.position.x, free.tr.position.y, free.tr.position.x, over, bunched.tr.position.x, over, bunched.tr.position.x, bunched.tr.position.y);
             return points;
         }
 
