@@ -1,5 +1,7 @@
 // Plain stand-in for Unity's WWW and WWWForm (not the real engine): real requests through a static
-// HttpClient, started at construction; a coroutine yielding a WWW resumes once isDone.
+// HttpClient, started at construction; isDone waits for the answer (at most the client's timeout),
+// so a coroutine yielding a WWW resumes on the next frame with it and runs do not depend on the
+// network's speed.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -19,16 +21,16 @@ namespace UnityEngine
     public sealed class WWW
     {
         private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
-        private volatile bool done;
+        private readonly Task sending;
 
         public WWW(string url) : this(url, null) { }
 
         public WWW(string url, WWWForm form)
         {
-            Task.Run(() => Send(url, form));
+            sending = Task.Run(() => Send(url, form));
         }
 
-        public bool isDone { get { return done; } }
+        public bool isDone { get { sending.Wait(); return true; } }
         public string text { get; private set; }
         public byte[] bytes { get; private set; }
 
@@ -57,7 +59,6 @@ namespace UnityEngine
                 text = "";
                 bytes = new byte[0];
             }
-            done = true;
         }
     }
 }
