@@ -238,6 +238,7 @@ namespace Game.Tests
             GameObject panel = Part<RectTransform>(Scene.Root.transform, "developerPanel").gameObject;
             TapDeveloper(9);
             Assert.False(panel.activeInHierarchy);
+            Assert.False(Scene.Tap("UIDeveloperCanvas.ClickAddTotalMoney"));
             TapDeveloper(1);
             Assert.True(panel.activeInHierarchy);
 

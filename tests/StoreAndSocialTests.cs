@@ -148,6 +148,8 @@ namespace Game.Tests
             Tap("UIBonusMoneySpecialOfferPopup.ClickBuyOffer");
             Scene.Wait(1f);
             Assert.True(Shown(popup));
+            // No button grants the offer past the store.
+            Assert.False(Scene.Tap("BonusMoneyOffer.Buy"));
             Assert.Equal(0, Scene.Resources.TotalMoney);
 
             StandInStore.PayNextPurchase = true;
