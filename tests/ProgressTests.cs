@@ -163,33 +163,28 @@ namespace Game.Tests
             AssertShown(TutorialStep.CastTopLetterBooster_1, "tCastTopLetter_1");
             Tap("UIBoosterPanel.ClickTopCast");
             AssertShown(TutorialStep.CastTopLetterBooster_2, "tCastTopLetter_2");
-            // The shop's free booster, set here: its rows are being reworked.
-            Res.BCastTopLetter.Count = 1;
-            Res.StepTutorial = TutorialStep.PrepareCastTopLetterBooster_3;
-            Tap("UIController.ClickCloseSettingsPanel");
+            Tap("UIBoosterShopElement.getBtn", "1");
             MatchUntil(TutorialStep.CastTopLetterBooster_3);
             AssertShown(TutorialStep.CastTopLetterBooster_3, "tCastTopLetter_3");
             Tap("UIBoosterPanel.ClickTopCast");
             Assert.Equal(new[] { TutorialStep.FreezeTimeBooster_3, TutorialStep.PrepareCastTopLetterBooster, TutorialStep.CastTopLetterBooster_1, TutorialStep.CastTopLetterBooster_2, TutorialStep.PrepareCastTopLetterBooster_3, TutorialStep.CastTopLetterBooster_3, TutorialStep.FinishTutorial }, steps);
         }
 
-        [Theory]
-        [InlineData(6, TutorialStep.PrepareFreezeTimeBooster, "0", "UIBoosterPanel.ClickFreeze", "tFreezeTime_", TutorialStep.PrepareCastTopLetterBooster)]
-        [InlineData(10, TutorialStep.PrepareCastTopLetterBooster, "1", "UIBoosterPanel.ClickTopCast", "tCastTopLetter_", TutorialStep.FinishTutorial)]
-        public void TutorialTeachesABooster(int scoredWords, TutorialStep prepare, string id, string click, string overlay, TutorialStep end)
+        [Fact]
+        public void TutorialTeachesTheFreezeBooster()
         {
-            Begin(scoredWords, prepare);
-            Play(scoredWords);
-            AssertShown(prepare + 1, overlay + 1);
-            Tap(click);
-            AssertShown(prepare + 2, overlay + 2);
-            Tap("UIBoosterShopElement.getBtn", id);
+            Begin(6, TutorialStep.PrepareFreezeTimeBooster);
+            Play(6);
+            AssertShown(TutorialStep.FreezeTimeBooster_1, "tFreezeTime_1");
+            Tap("UIBoosterPanel.ClickFreeze");
+            AssertShown(TutorialStep.FreezeTimeBooster_2, "tFreezeTime_2");
+            Tap("UIBoosterShopElement.getBtn", "0");
             Assert.Equal(GameProcess.Active, Res.Process);
-            MatchUntil(prepare + 4);
-            AssertShown(prepare + 4, overlay + 3);
-            Tap(click);
-            Assert.Equal(new[] { prepare, prepare + 1, prepare + 2, prepare + 3, prepare + 4, end }, steps);
-            Assert.Equal(0, id == "0" ? Res.BFreezeTime.Count : Res.BCastTopLetter.Count);
+            MatchUntil(TutorialStep.FreezeTimeBooster_3);
+            AssertShown(TutorialStep.FreezeTimeBooster_3, "tFreezeTime_3");
+            Tap("UIBoosterPanel.ClickFreeze");
+            Assert.Equal(new[] { TutorialStep.PrepareFreezeTimeBooster, TutorialStep.FreezeTimeBooster_1, TutorialStep.FreezeTimeBooster_2, TutorialStep.PrepareFreezeTimeBooster_3, TutorialStep.FreezeTimeBooster_3, TutorialStep.PrepareCastTopLetterBooster }, steps);
+            Assert.Equal(0, Res.BFreezeTime.Count);
         }
 
         /// <summary>
