@@ -3,7 +3,7 @@
 // to false (then it is not ready and showing answers Failed).
 namespace UnityEngine.Advertisements
 {
-    public enum ShowResult { Failed, Skipped, Finished }
+    public enum ShowResult { Failed, Finished }
 
     public class ShowOptions
     {

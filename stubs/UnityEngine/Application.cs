@@ -86,7 +86,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None,
         Escape,
         M
     }
