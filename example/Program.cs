@@ -48,8 +48,10 @@ namespace Example
                             break;
                         case "restart":
                             // The game ends as on a phone; a new one starts with that saved data
-                            // against the same server.
+                            // against the same server; the sign-in sessions end with it.
                             scene.Quit();
+                            VkStandIn.Logout();
+                            FacebookStandIn.Logout();
                             scene = Begin(words.Length > 1 ? words[1] : prefsPath, serverUrl);
                             Console.Write(scene.Show());
                             break;
