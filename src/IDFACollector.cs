@@ -68,8 +68,9 @@ namespace net.priririx.words
             Application.RequestAdvertisingIdentifierAsync(
               (string advertisingId, bool trackingEnabled, string error) =>
               {
-                  // A null id means none was given, and nothing is sent.
-                  if (advertisingId != null)
+                  // A null id means none was given, and nothing is sent; nor is it when the user
+                  // turned ad tracking off.
+                  if (advertisingId != null && trackingEnabled)
                   {
                       WWWForm form = new WWWForm();
                       form.AddField("ad_id", advertisingId);
@@ -114,6 +115,7 @@ namespace net.priririx.words
             }
             yield return www;
             HandleResponse(www, data);
+            www.Dispose();
         }
 
         void HandleResponse(WWW www, DataRequest data)

@@ -8,6 +8,7 @@ using System.Threading;
 using Example;
 using LocalServer;
 using net.priririx.words;
+using net.priririx.words.WWWRequest;
 using SignIn;
 using UnityEngine;
 using UnityEngine.Advertisements;
@@ -361,6 +362,14 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AProfileKeepsItsMoneyThroughItsJson()
+        {
+            VkProfile read = new VkProfile();
+            read.Deserialize(new VkProfile { VkId = "1001", TotalMoney = 777 }.Serialize());
+            Assert.Equal(777, read.TotalMoney);
+        }
+
+        [Fact]
         public void TheGameDoesNotApplyAnAnswerTheServerRefuses()
         {
             string url = StartServer("OTHER_SALT");
@@ -374,13 +383,15 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData("ad-123", NetworkReachability.ReachableViaLocalAreaNetwork, true)]
-        [InlineData("ad-123", NetworkReachability.NotReachable, false)]
-        [InlineData(null, NetworkReachability.ReachableViaLocalAreaNetwork, false)]
-        public void AdIdIsPostedTenSecondsAfterStartWhenOnline(string adId, NetworkReachability reachability, bool posted)
+        [InlineData("ad-123", NetworkReachability.ReachableViaLocalAreaNetwork, true, true)]
+        [InlineData("ad-123", NetworkReachability.NotReachable, true, false)]
+        [InlineData(null, NetworkReachability.ReachableViaLocalAreaNetwork, true, false)]
+        [InlineData("ad-123", NetworkReachability.ReachableViaLocalAreaNetwork, false, false)]
+        public void AdIdIsPostedTenSecondsAfterStartWhenOnline(string adId, NetworkReachability reachability, bool tracking, bool posted)
         {
             StartGame(StartServer());
             Application.AdvertisingId = adId;
+            Application.AdTrackingEnabled = tracking;
             Application.SetInternetReachability(reachability);
             Scene.Wait(8.5f);
             Thread.Sleep(200);

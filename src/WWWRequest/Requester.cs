@@ -41,6 +41,10 @@ namespace net.priririx.words.WWWRequest
                 else
                 {
                     Debug.LogError("DownloadTexture2D Error: " + d.error);
+                    if (callbackFunction != null)
+                    {
+                        callbackFunction(null);
+                    }
                 }
             };
 
@@ -176,6 +180,7 @@ namespace net.priririx.words.WWWRequest
             
             yield return www;
             HandleResponse(www, data);
+            www.Dispose();
         }
 
         private void HandleResponse(WWW www, DataRequest data)

@@ -41,6 +41,7 @@ namespace net.priririx.words.WWWRequest
             dict.Add("photo_200", AvatarLink);
             dict.Add("best_score", BestScore);
             dict.Add("is_buy_no_ads", IsBuyNoAds ? 1 : 0);
+            dict.Add("total_money", TotalMoney);
             dict.Add("ru_user_level_info", RuUserLevelInfo);
             dict.Add("en_user_level_info", EnUserLevelInfo);
             dict.Add("es_user_level_info", EsUserLevelInfo);

@@ -36,6 +36,9 @@ namespace UnityEngine
         /// <summary>Host setting: the device's advertising id; null = none.</summary>
         public static string AdvertisingId { get; set; }
 
+        /// <summary>Host setting: false once the user turned ad tracking off (default true).</summary>
+        public static bool AdTrackingEnabled { get; set; } = true;
+
         /// <summary>Every URL passed to OpenURL, in order.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
 
@@ -51,7 +54,7 @@ namespace UnityEngine
             {
                 return false;
             }
-            callback(AdvertisingId, true, null);
+            callback(AdvertisingId, AdTrackingEnabled, null);
             return true;
         }
 
@@ -72,6 +75,7 @@ namespace UnityEngine
             systemLanguage = SystemLanguage.English;
             internetReachability = NetworkReachability.NotReachable;
             AdvertisingId = null;
+            AdTrackingEnabled = true;
             OpenedUrls.Clear();
             QuitRequested = false;
         }

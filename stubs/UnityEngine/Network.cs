@@ -18,7 +18,7 @@ namespace UnityEngine
     }
 
     /// <summary>GET without a form, POST (application/x-www-form-urlencoded) with one.</summary>
-    public sealed class WWW
+    public sealed class WWW : IDisposable
     {
         private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         private readonly Task sending;
@@ -36,6 +36,9 @@ namespace UnityEngine
 
         /// <summary>Null on success.</summary>
         public string error { get; private set; }
+
+        /// <summary>Nothing native is held here: the answer was read whole.</summary>
+        public void Dispose() { }
 
         private async Task Send(string url, WWWForm form)
         {
