@@ -629,20 +629,29 @@ namespace net.priririx.words
                     }
                     else if (oldMotion.renderLetters[0].IsFreezeTime())
                     {
+                        RenderLetterElement lone = oldMotion.renderLetters[0];
                         particles.GetNotActiveMatchEffect().AnimFreezeTime(this, oldMotion.renderLetters[0]);
                         StartCoroutine(Helpers.ActionAfterDelay(0.7f, () =>
                         {
-                            FreezeGame(TypeActionBooster.FromMatch, oldMotion.renderLetters[0].tr.position);
-                            ResetMotionLetter(oldMotion);
+                            // The container may be reset or reused during the wait.
+                            if (oldMotion.gameObject.activeSelf && oldMotion.renderLetters.Count == 1 && oldMotion.renderLetters[0] == lone)
+                            {
+                                FreezeGame(TypeActionBooster.FromMatch, oldMotion.renderLetters[0].tr.position);
+                                ResetMotionLetter(oldMotion);
+                            }
                         }));
                     }
                     else if (oldMotion.renderLetters[0].IsCastTop())
                     {
+                        RenderLetterElement lone = oldMotion.renderLetters[0];
                         particles.GetNotActiveMatchEffect().AnimCastTop(this, oldMotion.renderLetters[0]);
                         StartCoroutine(Helpers.ActionAfterDelay(0.7f, () =>
                         {
-                            ResetMotionLetter(oldMotion);
-                            CastTopLetter();
+                            if (oldMotion.gameObject.activeSelf && oldMotion.renderLetters.Count == 1 && oldMotion.renderLetters[0] == lone)
+                            {
+                                ResetMotionLetter(oldMotion);
+                                CastTopLetter();
+                            }
                         }));
                     }
                 }
@@ -782,9 +791,9 @@ namespace net.priririx.words
                     }
                 }
 
-                // The clone's Score still holds the previous best until this line. Both the star
-                // comparison above and the first-clear check read it before it is overwritten.
-                _levelManager.CurrentWord.Score = gameScore;
+                // The clone's Score still holds the previous best. Both the star comparison above
+                // and the first-clear check read it; only a higher score replaces the best.
+                _levelManager.CurrentWord.Score = Math.Max(currentWord.Score, gameScore);
                 _levelManager.SetAvailableNextWord(currentWord.WordId);
                 // Set before the process change, so the tutorial shows the double-money hint on this
                 // finish.
@@ -1065,7 +1074,7 @@ namespace net.priririx.words
 
             // Weights are committed only after every staggered animation has had time to start.
             // Letters that were deactivated in the meantime are skipped. isUsedCastTopLetter stays
-            // true until this call runs.
+            // true until this call runs, and the pair check waits for it, so the new pairs count.
             DOVirtual.DelayedCall(delayedTime, () =>
             {
                 if (listDelayed.Count > 0)
@@ -1079,8 +1088,8 @@ namespace net.priririx.words
                     }
                 }
                 isUsedCastTopLetter = false;
+                CheckIssetPairLetterForMatching();
             });
-            CheckIssetPairLetterForMatching();
         }
 
         void GenerateNewLineLetters(bool isEmptyMatch = false)
@@ -1681,11 +1690,16 @@ namespace net.priririx.words
                             dragRenderLetter = null;
                         }
 
+                        RenderLetterElement lone = motion.renderLetters[0];
                         particles.GetNotActiveMatchEffect().AnimFreezeTime(this, motion.renderLetters[0]);
                         StartCoroutine(Helpers.ActionAfterDelay(0.7f, () =>
                         {
-                            FreezeGame(TypeActionBooster.FromMatch, motion.renderLetters[0].tr.position);
-                            ResetMotionLetter(motion);
+                            // The container may be reset or reused during the wait.
+                            if (motion.gameObject.activeSelf && motion.renderLetters.Count == 1 && motion.renderLetters[0] == lone)
+                            {
+                                FreezeGame(TypeActionBooster.FromMatch, motion.renderLetters[0].tr.position);
+                                ResetMotionLetter(motion);
+                            }
                         }));
                     }
                     else if (motion.renderLetters[0].IsCastTop())
@@ -1695,11 +1709,15 @@ namespace net.priririx.words
                             dragRenderLetter = null;
                         }
 
+                        RenderLetterElement lone = motion.renderLetters[0];
                         particles.GetNotActiveMatchEffect().AnimCastTop(this, motion.renderLetters[0]);
                         StartCoroutine(Helpers.ActionAfterDelay(0.7f, () =>
                         {
-                            ResetMotionLetter(motion);
-                            CastTopLetter();
+                            if (motion.gameObject.activeSelf && motion.renderLetters.Count == 1 && motion.renderLetters[0] == lone)
+                            {
+                                ResetMotionLetter(motion);
+                                CastTopLetter();
+                            }
                         }));
                     }
                 }

@@ -193,9 +193,8 @@ namespace net.priririx.words
             for (int i = 0; i < word.Letters.Length; i++)
             {
                 int w = currLevelData.GetWeightByLetterValue(word.Letters[i].letterValue);
-                // The wrap is applied before the -1 check, so a -1 weight is shifted too whenever
-                // StartGenNum is above -1.
-                if (w < word.StartGenNum)
+                // A letter without a weight (-1) is not wrapped, so the check below skips it.
+                if (w != -1 && w < word.StartGenNum)
                 {
                     w += currLevelData.Alphabet.Length - 1;
                 }
@@ -223,7 +222,7 @@ namespace net.priririx.words
             for (int i = 0; i < word.Letters.Length; i++)
             {
                 int w = currLevelData.GetWeightByLetterValue(word.Letters[i].letterValue);
-                if (w < word.StartGenNum)
+                if (w != -1 && w < word.StartGenNum)
                 {
                     w += currLevelData.Alphabet.Length - 1;
                 }
@@ -675,9 +674,13 @@ namespace net.priririx.words
                 return 0;
             }
 
-            // Letters returned by GetOpenChars are excluded. If every letter is excluded,
-            // maxLetterWeight is int.MinValue and delta overflows.
+            // Letters returned by GetOpenChars are excluded. If every letter is excluded, the
+            // whole word counts, so delta cannot overflow.
             int maxLetterWeight = GetMaxWeightLetter(w, w.GetOpenChars());
+            if (maxLetterWeight == int.MinValue)
+            {
+                maxLetterWeight = GetMaxWeightLetter(w);
+            }
             
             #region плюсовая колища весов
             // For example, with a max weight of 14 and StartGenNum 10, delta is 5. Three stars
@@ -714,7 +717,7 @@ namespace net.priririx.words
         private void ResourceManager_OnChangeGameProcess(GameProcess gameProcess)
         {
             if ((gameProcess != GameProcess.SelectLevel && gameProcess != GameProcess.FinishLevel)
-                || (gameProcess != GameProcess.Map && gameProcess != GameProcess.FinishLevel))
+                && (gameProcess != GameProcess.Map && gameProcess != GameProcess.FinishLevel))
             {
                 ResetForNewGame();
             }

@@ -26,7 +26,7 @@ namespace net.priririx.words
         
         /// <summary>
         /// Keeps freeze and cast effects attached to their letter while it moves. The target is
-        /// cleared only by the freeze and cast completion handlers.
+        /// cleared by the freeze and cast completion handlers and by every other effect's start.
         /// </summary>
         private void Update()
         {
@@ -53,6 +53,7 @@ namespace net.priririx.words
 
             
             scoreEffect.SetActive(true);
+            targetTransform = null;
             _transform.position = letter.tr.position;
             scoreText.text = "+" + score.ToString();
             // The text colour matches the letter's weight colour on the board.
@@ -60,10 +61,6 @@ namespace net.priririx.words
             _animator.Play("ScoreEffect");
         }
 
-        /// <summary>
-        /// Does not clear targetTransform. If this runs after a freeze or cast effect was
-        /// interrupted, the object still follows the old letter.
-        /// </summary>
         public void OnCompletedScoreEffect()
         {
             scoreEffect.SetActive(false);
@@ -87,6 +84,7 @@ namespace net.priririx.words
                 castTop.SetActive(false);
                 
             chestOpen.SetActive(true);
+            targetTransform = null;
             // Snaps the chest effect to the field's row and line grid instead of the letter's
             // exact position.
             _transform.position = new Vector2(gameField.GetFixedRowPosX(letter.tr.position.x),
@@ -117,6 +115,7 @@ namespace net.priririx.words
                 castTop.SetActive(false);
             
             stoneDestroy.SetActive(true);
+            targetTransform = null;
             _transform.position = letter.tr.position;
             _animator.Play("StoneDestroy");
         }

@@ -107,6 +107,29 @@ namespace Game.Tests
             Assert.DoesNotContain(Scene.Field.RenderLettersOnField, l => l.IsCastTop());
         }
 
+        [Theory]
+        [InlineData("AnimScoreEffect")]
+        [InlineData("AnimStoneDestroy")]
+        public void AnEffectStartedOverAFreezeEffectStaysWhereItStarted(string effect)
+        {
+            PlayWord(1, returning: true);
+            MatchEffectController match = Scene.Get<GameParticles>().GetNotActiveMatchEffect();
+            RenderLetterElement frozen = Scene.Field.RenderLettersOnField[0], scored = Scene.Field.RenderLettersOnField[1];
+            match.AnimFreezeTime(Scene.Field, frozen);
+            if (effect == "AnimScoreEffect")
+            {
+                match.AnimScoreEffect(Scene.Field, scored, 10);
+            }
+            else
+            {
+                match.AnimStoneDestroy(Scene.Field, scored);
+            }
+            Vector3 at = scored.tr.position;
+            frozen.tr.position += new Vector3(0f, 1f, 0f);
+            Scene.Wait(0.1f);
+            Assert.Equal(at, match.transform.position);
+        }
+
         [Fact]
         public void ColumnAtTheTopEndsTheGameButAHeldTileDoesNot()
         {
@@ -216,6 +239,7 @@ namespace Game.Tests
         [InlineData(10, 5)]
         [InlineData(30, 2)]
         [InlineData(48, 0)]
+        [InlineData(500, 0)]
         public void FinishPaysByNewStars(int bestScore, int money)
         {
             StartGame();
@@ -228,6 +252,8 @@ namespace Game.Tests
             TapDeveloperTool("FinishCurrentWord");
             Assert.Equal(GameProcess.FinishLevel, Scene.Resources.Process);
             Assert.Equal(money, Scene.Resources.TotalMoney);
+            // A lower score keeps the best.
+            Assert.Equal(Math.Max(bestScore, Scene.Field.GameScore), Scene.Resources.LevelManager.Words[0].Score);
         }
 
         [Fact]

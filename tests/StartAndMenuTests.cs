@@ -366,19 +366,24 @@ namespace Game.Tests
             Assert.Equal(stars, levels.CalculationStars(word, score));
         }
 
-        // MILL: the highest letter M (weight 12) from StartGenNum 6 gives delta 7; with M open, L gives 6.
+        // MILL: the highest letter M (weight 12) from StartGenNum 6 gives delta 7; with M open, L gives 6;
+        // with every letter open, the whole word counts again.
         [Theory]
-        [InlineData(3, false, 350, 525)]
-        [InlineData(-1, false, 350, 525)]
-        [InlineData(2, false, 280, 420)]
-        [InlineData(1, false, 16, 280)]
-        [InlineData(0, false, 0, 1)]
-        [InlineData(3, true, 294, 441)]
-        public void CoinRewardStaysInTheRangeOfItsStars(int stars, bool openM, int min, int maxExclusive)
+        [InlineData(3, 0, 350, 525)]
+        [InlineData(-1, 0, 350, 525)]
+        [InlineData(2, 0, 280, 420)]
+        [InlineData(1, 0, 16, 280)]
+        [InlineData(0, 0, 0, 1)]
+        [InlineData(3, 1, 294, 441)]
+        [InlineData(3, 4, 350, 525)]
+        public void CoinRewardStaysInTheRangeOfItsStars(int stars, int opened, int min, int maxExclusive)
         {
             StartGame();
             Word mill = (Word)Levels.Words[0].Clone();
-            mill.Letters[0].isOpen = openM;
+            for (int i = 0; i < opened; i++)
+            {
+                mill.Letters[i].isOpen = true;
+            }
             for (int i = 0; i < 300; i++)
             {
                 Assert.InRange(Levels.CalculationRndScoreByStars(mill, stars), min, maxExclusive - 1);
