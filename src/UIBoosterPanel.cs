@@ -79,6 +79,11 @@ namespace net.priririx.words
             {
                 ResourceManager.Instance.OnChangeGameProcess -= ResourceManager_ChangeGameProcess;
             }
+            // The endless pulses stop with the panel; the redraw in OnEnable starts them again.
+            if (frRectTweener != null) frRectTweener.Kill();
+            if (frGlowRectTweener != null) frGlowRectTweener.Kill();
+            if (topCastRectTweener != null) topCastRectTweener.Kill();
+            if (topCastGlowRectTweener != null) topCastGlowRectTweener.Kill();
         }
 
         #region Helpers

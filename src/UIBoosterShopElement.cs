@@ -17,6 +17,7 @@ namespace net.priririx.words
 
 		private BoosterShopElement value;
         private UIController uiController;
+        private GameObject smallPrefab;
 
 		/// <summary>
 		/// May be called again on the same row; listeners are cleared each time so a click never
@@ -30,9 +31,11 @@ namespace net.priririx.words
             titleText.text = LanguageManager.Instance.GetText("ShopBooster", v.title);
             costText.text = v.cost.ToString();
 
-            // A new preview is created on every call; it is placed first so it draws behind the
-            // row's other children.
-            GameObject smallPrefab = Instantiate(v.smallPrefab);
+            // A new preview replaces the one of an earlier call; it is placed first so it draws
+            // behind the row's other children.
+            if (smallPrefab != null)
+                Destroy(smallPrefab);
+            smallPrefab = Instantiate(v.smallPrefab);
 			smallPrefab.transform.localPosition = Vector3.zero;
             // worldPositionStays is false so the preview keeps its local layout inside the row.
             smallPrefab.transform.SetParent(transform, false);

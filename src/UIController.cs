@@ -419,7 +419,7 @@ namespace net.priririx.words {
                 
             activePopupSeq.OnComplete(
                 delegate {
-                    panel.OnEndHidePopup();
+                    panel.OnEndShowPopup();
                 }
             );
         }

@@ -46,6 +46,14 @@ namespace net.priririx.words
             LanguageManager.Instance.OnChangeLang += LanguageManager_OnChangeLang;
         }
 
+        void OnDestroy()
+        {
+            if (!SocialNetworkManager.IsNull)
+                SocialNetworkManager.Instance.FbController.OnLoginGame -= Social_OnLogin;
+            if (!LanguageManager.IsNull)
+                LanguageManager.Instance.OnChangeLang -= LanguageManager_OnChangeLang;
+        }
+
         void OnEnable()
         {
             // Rebuild when the map was never built or was built for another language. Otherwise
@@ -123,20 +131,23 @@ namespace net.priririx.words
         }
 
         /// <summary>
-        /// Reruns the disable/enable path so every element's state is refreshed after login.
+        /// Reruns the disable/enable path so every element's state is refreshed after login; an
+        /// inactive map refreshes when it is next enabled.
         /// </summary>
         private void Social_OnLogin()
         {
+            if (!gameObject.activeInHierarchy) return;
             OnDisable();
             OnEnable();
         }
 
         /// <summary>
         /// The new language differs from langIdOnInitProcess, so the OnEnable rerun rebuilds every
-        /// element.
+        /// element; an inactive map rebuilds when it is next enabled.
         /// </summary>
         private void LanguageManager_OnChangeLang(LanguageManager.LanguageList lang)
         {
+            if (!gameObject.activeInHierarchy) return;
             OnDisable();
             OnEnable();
         }

@@ -23,6 +23,10 @@ namespace net.priririx.words
         {
         }
 
+        public virtual void OnEndShowPopup()
+        {
+        }
+
         public virtual void OnStartHidePopup()
         {
         }

@@ -34,7 +34,7 @@ namespace net.priririx.words
             {
                 rateBots[i] = bots[indRate];
                 indRate += 2;
-                if (indRate >= uiBotRateValues.Length) indRate = indRate - uiBotRateValues.Length;
+                if (indRate >= bots.Length) indRate = indRate - bots.Length;
             }
 
             for (var i = 0; i < uiBotRateValues.Length; i++)

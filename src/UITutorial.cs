@@ -231,6 +231,7 @@ namespace net.priririx.words {
 				// Pausing during the first guided game ends that guided sequence by moving the
 				// step to NoTutorialInGame.
 				if (_resourceManager.StepTutorial == TutorialStep.ActiveGame) {
+					countMatchLetter = 0;
 					_resourceManager.StepTutorial = TutorialStep.NoTutorialInGame;
 					HideAllTutorial();
 				}	
@@ -339,6 +340,7 @@ namespace net.priririx.words {
 			}
 			if (tActiveGame.gameObject.activeSelf) {
 				AnimHideTutorialWindow(tActiveGame);
+				gameField.IsNewLineUp = true;
 			}
 			if (tSelectLevel.gameObject.activeSelf) {
 				AnimHideTutorialWindow(tSelectLevel);

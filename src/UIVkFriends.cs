@@ -46,6 +46,7 @@ namespace net.priririx.words
         private int inGameFriendListOffset = 0;
         private int inGameFriendListLength = 20;
         private bool isLoading = false;
+        private bool isInGameLoading = false;
         private int inviteFriendsCount = 0;
         private int alreadyInGameFriendsCount = 0;
 
@@ -58,7 +59,7 @@ namespace net.priririx.words
 			SocialNetworkManager.Instance.VkController.OnInviteListFriendsComplete += Vk_OnInviteListFriendsComplete;
             SocialNetworkManager.Instance.VkController.OnAlreadyInGameListFriendsComplete += Vk_OnAlreadyInGameListFriendsComplete;
 
-            // Both requests share one isLoading flag, which the first reply to arrive clears.
+            // Each list has its own loading flag, which only its own reply clears.
             if (inviteFriendListOffset == 0) {
                 NotGameLoadingPanel.SetActive(true);
                 SocialNetworkManager.Instance.VkController.GetFriendList(false, inviteFriendListLength, inviteFriendListOffset);                
@@ -68,7 +69,7 @@ namespace net.priririx.words
             if (inGameFriendListOffset == 0) {
                 InGameLoadingPanel.SetActive(true);
                 SocialNetworkManager.Instance.VkController.GetFriendList(true, inGameFriendListLength, inGameFriendListOffset);                
-                isLoading = true;
+                isInGameLoading = true;
             }
         }
 
@@ -117,11 +118,11 @@ namespace net.priririx.words
         }
         public void OnAlreadyGameGridValueChanges(Vector2 pos)
         {
-            if ((pos.y <= 0) && (alreadyInGameFriendsCount > inGameFriendListOffset) && !isLoading)
+            if ((pos.y <= 0) && (alreadyInGameFriendsCount > inGameFriendListOffset) && !isInGameLoading)
             {
                 InGameLoadingPanel.SetActive(true);
                 SocialNetworkManager.Instance.VkController.GetFriendList(true, inGameFriendListLength, inGameFriendListOffset);
-                isLoading = true;
+                isInGameLoading = true;
                 Debug.Log("Send request GetAlreadyGameVkUserFriends");
             }
         }
@@ -165,7 +166,7 @@ namespace net.priririx.words
 				userValue.SetGUIPopupWindowInstance(popupWindow);
 			}
             inGameFriendListOffset += inGameFriendListLength;
-            isLoading = false;
+            isInGameLoading = false;
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -63,6 +64,11 @@ namespace Game.Tests
             Scene.Drag(2.34f, -3.42f, 0.78f, -3.42f);
             Scene.Drag(-0.78f, -4.2f, -0.78f, -3.42f, 2.34f, -3.42f, 2.34f, -4.2f);
             Scene.Drag(1.56f, -4.2f, 2.34f, -4.2f);
+        }
+
+        protected static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
 
         public virtual void Dispose()

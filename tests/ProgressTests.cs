@@ -90,6 +90,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PausingTheGuidedGameLetsTheLinesRiseAgain()
+        {
+            Begin(0, TutorialStep.SelectLevel);
+            Play(0);
+            AssertShown(TutorialStep.ActiveGame, "tActiveGame");
+            int lines = 0;
+            Scene.Field.OnGenerateNewLine += () => lines++;
+            Tap("UIController.ClickPauseGame");
+            Tap("UIController.ClickClosePauseGame");
+            Scene.Wait(12f);
+            Assert.Equal(TutorialStep.NoTutorialInGame, Res.StepTutorial);
+            Assert.Equal(1, lines);
+        }
+
+        [Fact]
         public void TutorialWalksFromNoScoreUpToRockBunch()
         {
             Begin(2, TutorialStep.NoScoreUp);
@@ -348,6 +363,11 @@ namespace Game.Tests
             Tap("UIBoosterShopElement.infoBtn", "0");
             Scene.Wait(1f);
             Assert.Contains("mainDesc: Stops the rising lines for 20 seconds.", Scene.Show());
+            // Setting a row's values again replaces its preview.
+            UIBoosterShopElement row = Scene.Get<UIShopBoosters>().GetComponentsInChildren<UIBoosterShopElement>()[0];
+            row.SetValues(Field<BoosterShopElement[]>(Scene.Get<UIShopBoosters>(), "boosterShopElements")[0], Scene.UI);
+            Scene.Wait(0.1f);
+            Assert.Single(row.GetComponentsInChildren<Transform>(true), t => t.name.StartsWith("BoosterIcon"));
         }
 
         [Fact]

@@ -111,6 +111,12 @@ namespace Game.Tests
             Assert.Equal(120, Levels.Words[0].Score);
             Assert.True(Levels.Words[1].IsAvailable);
             Assert.Equal("enFlag", Part<Image>(button, "flagImage").sprite.name);
+
+            // A destroyed map answers no language change.
+            UIMap map = Scene.Get<UIMap>();
+            UnityEngine.Object.Destroy(map.gameObject);
+            Scene.Wait(0.1f);
+            Assert.DoesNotContain(map, Field<Action<LanguageManager.LanguageList>>(LanguageManager.Instance, "OnChangeLang").GetInvocationList().Select(d => d.Target));
         }
 
         [Theory]

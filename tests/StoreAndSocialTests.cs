@@ -63,11 +63,6 @@ namespace Game.Tests
             Assert.True(condition());
         }
 
-        private static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-        }
-
         private static ISocialNetwork Vk
         {
             get { return SocialNetworkManager.Instance.VkController; }
@@ -307,6 +302,18 @@ namespace Game.Tests
             }
             Assert.Equal(new[] { first, second, third }, loaded);
             Assert.Equal(Enumerable.Range(0, third).Select(i => "Friend " + i), Rows(friends, "NotGameFriendsPanel").Select(Name));
+        }
+
+        [Fact]
+        public void OneFriendListsReplyLeavesTheOtherListsPageRequestPending()
+        {
+            UIVkFriends friends = OpenVkFriends(45);
+            friends.OnNotGameGridValueChanges(Vector2.zero);
+            // The in-game list's reply arrives while the next not-in-game page is still on its way.
+            typeof(UIVkFriends).GetMethod("Vk_OnAlreadyInGameListFriendsComplete", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(friends, new object[] { new List<VkProfile>(), 1 });
+            friends.OnNotGameGridValueChanges(Vector2.zero);
+            Scene.Wait(0.1f);
+            Assert.Equal(Enumerable.Range(0, 40).Select(i => "Friend " + i), Rows(friends, "NotGameFriendsPanel").Select(Name));
         }
 
         [Fact]
