@@ -156,22 +156,22 @@ namespace net.priririx.words
             allRenderLetters = new RenderLetterElement[countAllLetterOnField];
             for (int i = 0; i < countAllLetterOnField; i++)
             {
-                GameObject tmpObj = GameObject.Instantiate(Value.renderLetterTemplate.gameObject) as GameObject;
-                RenderLetterElement letterElement = tmpObj.GetComponent<RenderLetterElement>();
+                GameObject letterObject = GameObject.Instantiate(Value.renderLetterTemplate.gameObject);
+                RenderLetterElement letterElement = letterObject.GetComponent<RenderLetterElement>();
                 letterElement.tr.SetParent(this.transform);
                 letterElement.name = "RenderLetter_" + i;
-                tmpObj.SetActive(false);
+                letterObject.SetActive(false);
                 allRenderLetters[i] = letterElement;
             }
 
             allMotionLetters = new MotionLetterElement[countAllLetterOnField];
             for (int i = 0; i < countAllLetterOnField; i++)
             {
-                GameObject tmpObj = GameObject.Instantiate(Value.motionLetterTemplate.gameObject) as GameObject;
-                MotionLetterElement letterElement = tmpObj.GetComponent<MotionLetterElement>();
+                GameObject letterObject = GameObject.Instantiate(Value.motionLetterTemplate.gameObject);
+                MotionLetterElement letterElement = letterObject.GetComponent<MotionLetterElement>();
                 letterElement.tr.SetParent(this.transform);
                 letterElement.name = "MotionLetter_" + i;
-                tmpObj.SetActive(false);
+                letterObject.SetActive(false);
                 allMotionLetters[i] = letterElement;
             }
 
@@ -181,14 +181,14 @@ namespace net.priririx.words
                 defaultXPosList[x] = GetPosXByRowId(x);
             }
             defaultYPosList = new float[fieldValue.sizeY];
-            for (int x = 0; x < fieldValue.sizeY; x++)
+            for (int y = 0; y < fieldValue.sizeY; y++)
             {
-                defaultYPosList[x] = GetPosYByLineId(x);
+                defaultYPosList[y] = GetPosYByLineId(y);
             }
             isInit = true;
         }
 
-        public void ResetPhyshLayers()
+        public void ResetPhysLayers()
         {
             for (int i = 0; i < renderLettersOnField.Count; i++)
             {
@@ -495,21 +495,21 @@ namespace net.priririx.words
                     GenerateMotionContainer(new Vector2(GetPosXByRowId(i), GetPosYByLineId(0)), -1, TypeGenerateWeight.First);
                 }
 
-                RenderLetterElement tmpEl = GetLetterByPos(new Vector2(GetPosXByRowId(2), GetPosYByLineId(0)), null);
+                RenderLetterElement column2El = GetLetterByPos(new Vector2(GetPosXByRowId(2), GetPosYByLineId(0)), null);
                 // The extra tiles are given a weight one below the tile at column 2. If that tile
                 // has weight 0, they get 1 instead, so they never form a ready pair with it.
-                int tmpNum = tmpEl.Weight == 0 ? 1 : tmpEl.Weight - 1;
-                GenerateMotionContainer(new Vector2(GetPosXByRowId(2), GetPosYByLineId(1)), tmpNum, TypeGenerateWeight.First);
-                GenerateMotionContainer(new Vector2(GetPosXByRowId(4), GetPosYByLineId(1)), 1020, TypeGenerateWeight.First);
-                GenerateMotionContainer(new Vector2(GetPosXByRowId(5), GetPosYByLineId(1)), tmpNum, TypeGenerateWeight.First);
+                int extraWeight = column2El.Weight == 0 ? 1 : column2El.Weight - 1;
+                GenerateMotionContainer(new Vector2(GetPosXByRowId(2), GetPosYByLineId(1)), extraWeight, TypeGenerateWeight.First);
+                GenerateMotionContainer(new Vector2(GetPosXByRowId(4), GetPosYByLineId(1)), RenderLetterElement.RockWeight, TypeGenerateWeight.First);
+                GenerateMotionContainer(new Vector2(GetPosXByRowId(5), GetPosYByLineId(1)), extraWeight, TypeGenerateWeight.First);
 
                 RenderLetterElement rockEl = GetLetterByPos(new Vector2(GetPosXByRowId(4), GetPosYByLineId(1)), null);
                 RenderLetterElement addEl = GetLetterByPos(new Vector2(GetPosXByRowId(5), GetPosYByLineId(1)), null);
-                MotionLetterElement tmpMotion = rockEl.Motion;
+                MotionLetterElement rockMotion = rockEl.Motion;
                 // The rock is moved into the column 5 letter's container. Its own now-empty
                 // container is then released without resetting the rock.
                 addEl.Motion.AddBunch(rockEl);
-                ResetMotionLetter(tmpMotion, false);
+                ResetMotionLetter(rockMotion, false);
             }
             else if (_resourceManager.IsNeedShowTutorial
                      && _resourceManager.StepTutorial == TutorialStep.ChestBunch
@@ -520,8 +520,8 @@ namespace net.priririx.words
                     GenerateMotionContainer(new Vector2(GetPosXByRowId(i), GetPosYByLineId(0)), -1, TypeGenerateWeight.First);
                 }
 
-                GenerateMotionContainer(new Vector2(GetPosXByRowId(2), GetPosYByLineId(1)), 1001, TypeGenerateWeight.First);
-                GenerateMotionContainer(new Vector2(GetPosXByRowId(5), GetPosYByLineId(1)), 1000, TypeGenerateWeight.First);
+                GenerateMotionContainer(new Vector2(GetPosXByRowId(2), GetPosYByLineId(1)), RenderLetterElement.KeyWeight, TypeGenerateWeight.First);
+                GenerateMotionContainer(new Vector2(GetPosXByRowId(5), GetPosYByLineId(1)), RenderLetterElement.ChestWeight, TypeGenerateWeight.First);
             }
             else
             {
@@ -605,14 +605,14 @@ namespace net.priririx.words
             if (letter.Motion.renderLetters.Count > 1)
             {
                 oldMotion.renderLetters.Remove(letter);
-                MotionLetterElement tmpNewMotion = GetNotActiveMotionLetter();
-                tmpNewMotion.tr.position = letter.tr.position;
-                letter.tr.SetParent(tmpNewMotion.tr, false);
+                MotionLetterElement newMotion = GetNotActiveMotionLetter();
+                newMotion.tr.position = letter.tr.position;
+                letter.tr.SetParent(newMotion.tr, false);
                 letter.tr.localPosition = Vector3.zero;
-                tmpNewMotion.InitMotionContainer(letter);
-                motionLettersOnField.Add(tmpNewMotion);
-                tmpNewMotion.gameObject.SetActive(true);
-                tmpNewMotion.tr.tag = TAG_MOVES_DOWN_LETTER;
+                newMotion.InitMotionContainer(letter);
+                motionLettersOnField.Add(newMotion);
+                newMotion.gameObject.SetActive(true);
+                newMotion.tr.tag = TAG_MOVES_DOWN_LETTER;
                 CheckBindLetterInBunch(oldMotion);
                 oldMotion.RedrawBunchSprite();
                 oldMotion.CorrectLocalPos();
@@ -662,10 +662,10 @@ namespace net.priririx.words
 
             // Drag layers are rebuilt after every match because the weights have changed. Only a
             // drag that is still in progress gets its separate layers back.
-            ResetPhyshLayers();
+            ResetPhysLayers();
             if (dragRenderLetter != null)
             {
-                SetPhyshLayer();
+                SetPhysLayers();
             }
 
             ShowCrownLetter();
@@ -694,10 +694,10 @@ namespace net.priririx.words
                 bool isOpenLetter = false;
                 for (int i = 0; i < currentWord.Letters.Length; i++)
                 {
-                    int localNum = _resourceManager.LevelManager.CurrLevelData.GetWeightByLetterValue(currentWord.Letters[i].letterValue);
+                    int wordLetterWeight = _resourceManager.LevelManager.CurrLevelData.GetWeightByLetterValue(currentWord.Letters[i].letterValue);
                     // Only the first unopened word slot with this letter is opened. A repeated
                     // letter in the word needs a separate match for each occurrence.
-                    if (letter.WeightLocal == localNum && !currentWord.Letters[i].isOpen)
+                    if (letter.WeightLocal == wordLetterWeight && !currentWord.Letters[i].isOpen)
                     {
                         currentWord.Letters[i].isOpen = true;
                         isOpenLetter = true;
@@ -717,11 +717,11 @@ namespace net.priririx.words
                 isBonusMatch = true;
                 // MatchBonusId indexes matchKeyChestBonus, so it must stay within that array's
                 // bounds.
-                SpecialMatchBonus tmpBonusMatch = CustomLetterData.matchKeyChestBonus[letter.MatchBonusId];
-                if (tmpBonusMatch.type != SpecialMatchType.None)
+                SpecialMatchBonus bonusMatch = CustomLetterData.matchKeyChestBonus[letter.MatchBonusId];
+                if (bonusMatch.type != SpecialMatchType.None)
                 {
                     MatchEffectController match = particles.GetNotActiveMatchEffect();
-                    switch (tmpBonusMatch.type)
+                    switch (bonusMatch.type)
                     {
                         case SpecialMatchType.TotalMoney_1:
                             _resourceManager.TotalMoney += 1;
@@ -917,14 +917,14 @@ namespace net.priririx.words
                                 dragRenderLetter = null;
                             }
 
-                            MotionLetterElement tmpNewMotion = GetNotActiveMotionLetter();
-                            tmpNewMotion.tr.position = unBindRenderLetters[i].tr.position;
-                            unBindRenderLetters[i].tr.SetParent(tmpNewMotion.tr, false);
+                            MotionLetterElement newMotion = GetNotActiveMotionLetter();
+                            newMotion.tr.position = unBindRenderLetters[i].tr.position;
+                            unBindRenderLetters[i].tr.SetParent(newMotion.tr, false);
                             unBindRenderLetters[i].tr.localPosition = Vector3.zero;
-                            tmpNewMotion.InitMotionContainer(unBindRenderLetters[i]);
-                            motionLettersOnField.Add(tmpNewMotion);
-                            tmpNewMotion.gameObject.SetActive(true);
-                            tmpNewMotion.SetTag(TAG_MOVES_DOWN_LETTER);
+                            newMotion.InitMotionContainer(unBindRenderLetters[i]);
+                            motionLettersOnField.Add(newMotion);
+                            newMotion.gameObject.SetActive(true);
+                            newMotion.SetTag(TAG_MOVES_DOWN_LETTER);
 
                             particles.GetNotActiveMatchEffect().AnimFreezeTime(this, unBindRenderLetters[i]);
                             StartCoroutine(Helpers.ActionAfterDelay(0.7f, () =>
@@ -932,10 +932,10 @@ namespace net.priririx.words
                                 // The container could be reset by another path during the 0.7 s
                                 // wait. The check keeps the booster from firing on a pooled or
                                 // reused container.
-                                if (tmpNewMotion != null && tmpNewMotion.gameObject.activeSelf)
+                                if (newMotion != null && newMotion.gameObject.activeSelf)
                                 {
-                                    FreezeGame(TypeActionBooster.FromMatch, tmpNewMotion.renderLetters[0].tr.position);
-                                    ResetMotionLetter(tmpNewMotion);
+                                    FreezeGame(TypeActionBooster.FromMatch, newMotion.renderLetters[0].tr.position);
+                                    ResetMotionLetter(newMotion);
                                 }
                                 else
                                 {
@@ -950,20 +950,20 @@ namespace net.priririx.words
                                 dragRenderLetter = null;
                             }
                             particles.GetNotActiveMatchEffect().AnimCastTop(this, unBindRenderLetters[i]);
-                            MotionLetterElement tmpNewMotion = GetNotActiveMotionLetter();
-                            tmpNewMotion.tr.position = unBindRenderLetters[i].tr.position;
-                            unBindRenderLetters[i].tr.SetParent(tmpNewMotion.tr, false);
+                            MotionLetterElement newMotion = GetNotActiveMotionLetter();
+                            newMotion.tr.position = unBindRenderLetters[i].tr.position;
+                            unBindRenderLetters[i].tr.SetParent(newMotion.tr, false);
                             unBindRenderLetters[i].tr.localPosition = Vector3.zero;
-                            tmpNewMotion.InitMotionContainer(unBindRenderLetters[i]);
-                            motionLettersOnField.Add(tmpNewMotion);
-                            tmpNewMotion.gameObject.SetActive(true);
-                            tmpNewMotion.SetTag(TAG_MOVES_DOWN_LETTER);
+                            newMotion.InitMotionContainer(unBindRenderLetters[i]);
+                            motionLettersOnField.Add(newMotion);
+                            newMotion.gameObject.SetActive(true);
+                            newMotion.SetTag(TAG_MOVES_DOWN_LETTER);
                             
                             StartCoroutine(Helpers.ActionAfterDelay(0.7f, () =>
                             {
-                                if (tmpNewMotion != null && tmpNewMotion.gameObject.activeSelf)
+                                if (newMotion != null && newMotion.gameObject.activeSelf)
                                 {
-                                    ResetMotionLetter(tmpNewMotion);
+                                    ResetMotionLetter(newMotion);
                                     CastTopLetter();
                                 }
                                 else
@@ -974,14 +974,14 @@ namespace net.priririx.words
                         }
                         else
                         {
-                            MotionLetterElement tmpNewMotion = GetNotActiveMotionLetter();
-                            tmpNewMotion.tr.position = unBindRenderLetters[i].tr.position;
-                            unBindRenderLetters[i].tr.SetParent(tmpNewMotion.tr, false);
+                            MotionLetterElement newMotion = GetNotActiveMotionLetter();
+                            newMotion.tr.position = unBindRenderLetters[i].tr.position;
+                            unBindRenderLetters[i].tr.SetParent(newMotion.tr, false);
                             unBindRenderLetters[i].tr.localPosition = Vector3.zero;
-                            tmpNewMotion.InitMotionContainer(unBindRenderLetters[i]);
-                            motionLettersOnField.Add(tmpNewMotion);
-                            tmpNewMotion.gameObject.SetActive(true);
-                            tmpNewMotion.SetTag(TAG_MOVES_DOWN_LETTER);
+                            newMotion.InitMotionContainer(unBindRenderLetters[i]);
+                            motionLettersOnField.Add(newMotion);
+                            newMotion.gameObject.SetActive(true);
+                            newMotion.SetTag(TAG_MOVES_DOWN_LETTER);
                         }
                     }
                 }
@@ -1012,19 +1012,19 @@ namespace net.priririx.words
             for(int i = 0; i < Value.sizeX; i++)
             {
                 float xPos = GetPosXByRowId(i);
-                List<RenderLetterElement> tmpRenderList = new List<RenderLetterElement>();
+                List<RenderLetterElement> columnLetters = new List<RenderLetterElement>();
                 for (int j = 0; j < renderLettersOnField.Count; j++)
                 {
                     if (Helpers.Compare2Float(renderLettersOnField[j].tr.position.x, xPos)
                         && renderLettersOnField[j].Weight < 1000)
                     {
-                        tmpRenderList.Add(renderLettersOnField[j]);
+                        columnLetters.Add(renderLettersOnField[j]);
                     }
                 }
 
-                if (tmpRenderList.Count > 1)
+                if (columnLetters.Count > 1)
                 {
-                    tmpRenderList.Sort((x, y) =>
+                    columnLetters.Sort((x, y) =>
                     {
                         if (x.tr.position.y > y.tr.position.y)
                         {
@@ -1045,9 +1045,9 @@ namespace net.priririx.words
                     // therefore picks an index from 1 to Count-2, and the pair is that index
                     // together with the one before it. With exactly two letters, Range(1, 1)
                     // returns 1.
-                    int rndNext = UnityEngine.Random.Range(1, tmpRenderList.Count - 1);
-                    var letter = tmpRenderList[rndNext];
-                    var letterUp = tmpRenderList[rndNext - 1];
+                    int rndNext = UnityEngine.Random.Range(1, columnLetters.Count - 1);
+                    var letter = columnLetters[rndNext];
+                    var letterUp = columnLetters[rndNext - 1];
 
                     if (letter.Weight < 1000 && letterUp.Weight < 1000)
                     {
@@ -1157,7 +1157,7 @@ namespace net.priririx.words
                     // rising.
                     if (lineId == 0)
                     {
-                        int countSlopeLetters = 0;
+                        int countFreeLetters = 0;
                         for (int k = 0; k < motionLettersOnField[j].renderLetters.Count; k++)
                         {
                             RenderLetterElement checkEl = motionLettersOnField[j].renderLetters[k];
@@ -1167,14 +1167,14 @@ namespace net.priririx.words
                             // container is lifted.
                             if (upEl != null && motionLettersOnField[j].renderLetters.Contains(upEl))
                             {
-                                countSlopeLetters++;
+                                countFreeLetters++;
                             }
                             else if (upEl == null)
                             {
-                                countSlopeLetters++;
+                                countFreeLetters++;
                             }
                         }
-                        if (countSlopeLetters != motionLettersOnField[j].renderLetters.Count)
+                        if (countFreeLetters != motionLettersOnField[j].renderLetters.Count)
                         {
                             motionLettersOnField[j].tag = TAG_MOVES_UP_LETTER;
                         }
@@ -1198,16 +1198,16 @@ namespace net.priririx.words
         {
             float randNum = UnityEngine.Random.Range(0f, 1f);
             float yPos = GetPosYByLineId(lineId);
-            RenderLetterElement[] statics = new RenderLetterElement[Value.sizeX];
+            RenderLetterElement[] lineLetters = new RenderLetterElement[Value.sizeX];
             int countEl = 0;
             for (int i = 0; i < renderLettersOnField.Count; i++)
             {
-                if (countEl < statics.Length)
+                if (countEl < lineLetters.Length)
                 {
 
                     if (Mathf.Approximately(renderLettersOnField[i].tr.position.y, yPos))
                     {
-                        statics[countEl] = renderLettersOnField[i];
+                        lineLetters[countEl] = renderLettersOnField[i];
                         countEl++;
                     }
                 }
@@ -1224,10 +1224,10 @@ namespace net.priririx.words
                 //проверка чтобы не созадавть скрытые сундуки в начале игры
                 if(_levelManager.GetCountAllOpenWords() > 6)
                 {
-                    // The index covers all of statics, including slots that were never filled when
+                    // The index covers all of lineLetters, including slots that were never filled when
                     // fewer than sizeX letters share this y.
-                    int rndEl = UnityEngine.Random.Range(0, statics.Length);
-                    RenderLetterElement elementCustom = statics[rndEl];
+                    int rndEl = UnityEngine.Random.Range(0, lineLetters.Length);
+                    RenderLetterElement elementCustom = lineLetters[rndEl];
                     //Если сундуков больше ключей, то выпадит ключ, если наоборот, то сундук
 
                     int countChest = 0;
@@ -1248,11 +1248,11 @@ namespace net.priririx.words
                     // which of the two is placed. Ties go to 1000.
                     if(countChest <= countKeyChest)
                     {
-                        elementCustom.SetNewWeight(1000);
+                        elementCustom.SetNewWeight(RenderLetterElement.ChestWeight);
                     }
                     else
                     {
-                        elementCustom.SetNewWeight(1001);
+                        elementCustom.SetNewWeight(RenderLetterElement.KeyWeight);
                     }
                 }
             }
@@ -1260,8 +1260,8 @@ namespace net.priririx.words
             {
                 for (int i = 0; i < countComplexElementsInLine; i++)
                 {
-                    int rndEl = UnityEngine.Random.Range(0, statics.Length);
-                    RenderLetterElement elementCustom = statics[rndEl];
+                    int rndEl = UnityEngine.Random.Range(0, lineLetters.Length);
+                    RenderLetterElement elementCustom = lineLetters[rndEl];
                     // Only a single, unbunched letter can start a new bunch. The loop runs
                     // countComplexElementsInLine times, so a word shorter than 10 letters gets no
                     // bunches.
@@ -1322,21 +1322,21 @@ namespace net.priririx.words
                                     // that booster is open. A roll in [0.35, 0.38) or at 0.39 and
                                     // above leaves the bunch plain.
                                     if (randNum >= 0.1f && randNum < 0.35f
-                                        && !renderEl.IsEqualWeight(1020))
+                                        && !renderEl.IsEqualWeight(RenderLetterElement.RockWeight))
                                     {
-                                        elementCustom.SetNewWeight(1020);
+                                        elementCustom.SetNewWeight(RenderLetterElement.RockWeight);
                                     }
                                     if (randNum >= 0.38f && randNum < 0.385f 
                                         && _resourceManager.BFreezeTime.IsOpen() 
-                                        && !renderEl.IsEqualWeight(1021))
+                                        && !renderEl.IsEqualWeight(RenderLetterElement.FreezeTimeWeight))
                                     {
-                                        elementCustom.SetNewWeight(1021);
+                                        elementCustom.SetNewWeight(RenderLetterElement.FreezeTimeWeight);
                                     }
                                     if (randNum >= 0.385f && randNum < 0.390f 
                                         && _resourceManager.BCastTopLetter.IsOpen()
-                                        && !renderEl.IsEqualWeight(1022))
+                                        && !renderEl.IsEqualWeight(RenderLetterElement.CastTopWeight))
                                     {
-                                        elementCustom.SetNewWeight(1022);
+                                        elementCustom.SetNewWeight(RenderLetterElement.CastTopWeight);
                                     }
                                 }
                             }
@@ -1348,10 +1348,10 @@ namespace net.priririx.words
                                 bool isSpecialLetter = false;
                                 for (int k = 0; k < renderEl.Motion.renderLetters.Count; k++)
                                 {
-                                    var tmpEl = renderEl.Motion.renderLetters[k];
+                                    var memberEl = renderEl.Motion.renderLetters[k];
                                     // A pair that already contains any special tile never receives
                                     // a second one.
-                                    if (tmpEl.IsRock() || tmpEl.IsFreezeTime() || tmpEl.IsCastTop() || tmpEl.IsKeyChest() || tmpEl.IsChest())
+                                    if (memberEl.IsRock() || memberEl.IsFreezeTime() || memberEl.IsCastTop() || memberEl.IsKeyChest() || memberEl.IsChest())
                                     {
                                         isSpecialLetter = true;
                                     }
@@ -1360,19 +1360,19 @@ namespace net.priririx.words
                                 if (randNum >= 0.1f && randNum < 0.35f
                                         && !isSpecialLetter)
                                 {
-                                    elementCustom.SetNewWeight(1020);
+                                    elementCustom.SetNewWeight(RenderLetterElement.RockWeight);
                                 }
                                 if (randNum >= 0.38f && randNum < 0.385f
                                     && _resourceManager.BFreezeTime.IsOpen()
                                     && !isSpecialLetter)
                                 {
-                                    elementCustom.SetNewWeight(1021);
+                                    elementCustom.SetNewWeight(RenderLetterElement.FreezeTimeWeight);
                                 }
                                 if (randNum >= 0.385f && randNum < 0.390f 
                                     && _resourceManager.BCastTopLetter.IsOpen()
                                     && !isSpecialLetter)
                                 {
-                                    elementCustom.SetNewWeight(1022);
+                                    elementCustom.SetNewWeight(RenderLetterElement.CastTopWeight);
                                 }
                             }
                         }
@@ -1383,7 +1383,7 @@ namespace net.priririx.words
 
         private void CheckIssetPairLetterForMatching()
         {
-            bool isPairNum = false;
+            bool hasPair = false;
 
             // The scan looks for any two different letters with the same weight below 1000. It
             // stops at the first pair found.
@@ -1394,15 +1394,15 @@ namespace net.priririx.words
                 {
                     if (i != j && renderLettersOnField[i].Weight < 1000 && renderLettersOnField[i].Weight == renderLettersOnField[j].Weight)
                     {
-                        isPairNum = true;
+                        hasPair = true;
                     }
                 }
 
                 j++;
-            } while (j < renderLettersOnField.Count && !isPairNum);
+            } while (j < renderLettersOnField.Count && !hasPair);
             
 
-            if (!isPairNum)
+            if (!hasPair)
             {
                 // When no pair exists, a new line is forced. The rise timer is reset so that the
                 // timed line does not fire again right after the forced one.
@@ -1484,11 +1484,11 @@ namespace net.priririx.words
             }
 
             int[] randList = new int[totalNum];
-            int tmpVal = word.StartGenNum;
+            int weight = word.StartGenNum;
             for (int i = 0; i < randList.Length; i++)
             {
-                randList[i] = tmpVal;
-                tmpVal++;
+                randList[i] = weight;
+                weight++;
             }
 
             //отбрасываем соседние буквы, что одновременно с этим не слипнуться
@@ -1535,13 +1535,13 @@ namespace net.priririx.words
             if (resLengthVal > 0)
             {
                 int[] newList = new int[resLengthVal];
-                int plusNum = 0;
+                int newIndex = 0;
                 for (int i = 0; i < randList.Length; i++)
                 {
                     if (randList[i] != -1)
                     {
-                        newList[plusNum] = randList[i];
-                        plusNum++;
+                        newList[newIndex] = randList[i];
+                        newIndex++;
                     }
                 }
 
@@ -1554,7 +1554,7 @@ namespace net.priririx.words
                     // the scaled values are 0, 25, 50, 75 and 100. With no failed attempts only 25
                     // falls in [20, 50), so that weight gets 5 entries and each other weight gets
                     // 1, out of 9 in total.
-                    float tmpRnd = Helpers.ToAnotherSystemValue(i, 0f, newList.Length - 1, 0f, 100f);
+                    float scaledIndex = Helpers.ToAnotherSystemValue(i, 0f, newList.Length - 1, 0f, 100f);
                     int countRepeatsRand = 1;
                     // After a continue, every candidate gets exactly one entry, so the draw is
                     // uniform.
@@ -1562,30 +1562,29 @@ namespace net.priririx.words
                     {
                         if (currentWord.FailedAttemptsCount == 0)
                         {
-                            // The lower bound here is the value of maxFreezeTime, which is 20, so
-                            // the band is [20, 50).
-                            if (tmpRnd >= maxFreezeTime && tmpRnd < 50f)
+                            // With no failed attempts the favoured band is [20, 50).
+                            if (scaledIndex >= 20f && scaledIndex < 50f)
                             {
                                 countRepeatsRand = 5;
                             }
                         }
                         else if (currentWord.FailedAttemptsCount == 1)
                         {
-                            if (tmpRnd >= 21f && tmpRnd < 51f)
+                            if (scaledIndex >= 21f && scaledIndex < 51f)
                             {
                                 countRepeatsRand = 5;
                             }
                         }
                         else if (currentWord.FailedAttemptsCount == 2)
                         {
-                            if (tmpRnd >= 22f && tmpRnd < 52f)
+                            if (scaledIndex >= 22f && scaledIndex < 52f)
                             {
                                 countRepeatsRand = 5;
                             }
                         }
                         else if (currentWord.FailedAttemptsCount == 3)
                         {
-                            if (tmpRnd >= 23f && tmpRnd < 53f)
+                            if (scaledIndex >= 23f && scaledIndex < 53f)
                             {
                                 countRepeatsRand = 5;
                             }
@@ -1594,7 +1593,7 @@ namespace net.priririx.words
                         {
                             // On the fourth failed attempt the favoured band moves up to [30, 60),
                             // which shifts the repeats toward higher candidate weights.
-                            if (tmpRnd >= 30f && tmpRnd < 60f)
+                            if (scaledIndex >= 30f && scaledIndex < 60f)
                             {
                                 countRepeatsRand = 5;
                             }
@@ -1603,7 +1602,7 @@ namespace net.priririx.words
                         {
                             // From the fifth failed attempt on, the band returns to [20, 50) with
                             // 3 repeats instead of 5.
-                            if (tmpRnd >= maxFreezeTime && tmpRnd < 50f)
+                            if (scaledIndex >= 20f && scaledIndex < 50f)
                             {
                                 countRepeatsRand = 3;
                             }
@@ -1803,7 +1802,7 @@ namespace net.priririx.words
             }
         }
 
-        void SetPhyshLayer()
+        void SetPhysLayers()
         {
             if (dragRenderLetter == null
                 || dragRenderLetter.Motion == null
@@ -1827,15 +1826,15 @@ namespace net.priririx.words
 
 
             // Each distinct weight in the dragged bunch gets its own physics layer, numbered from
-            // 10 upward. Field letters of the same weight share that layer. ResetPhyshLayers puts
+            // 10 upward. Field letters of the same weight share that layer. ResetPhysLayers puts
             // every letter back on layer 9.
-            int physLayerName = 10;
+            int nextPhysLayer = 10;
             for (int i = 0; i < dragRenderLetter.Motion.renderLetters.Count; i++)
             {
                 if (!physLayerDict.ContainsKey(dragRenderLetter.Motion.renderLetters[i].Weight))
                 {
-                    physLayerDict.Add(dragRenderLetter.Motion.renderLetters[i].Weight, physLayerName);
-                    physLayerName++;
+                    physLayerDict.Add(dragRenderLetter.Motion.renderLetters[i].Weight, nextPhysLayer);
+                    nextPhysLayer++;
                 }
             }
 
@@ -1895,21 +1894,21 @@ namespace net.priririx.words
             if (cols2D.Length > 0)
             {
                 float dist = Helpers.DistanceXY(cols2D[0].transform.position, touchPos);
-                ColliderLetter tmpColl = cols2D[0].transform.GetComponent<ColliderLetter>();
-                dragRenderLetter = tmpColl != null ? tmpColl.Letter : null;
+                ColliderLetter colliderLetter = cols2D[0].transform.GetComponent<ColliderLetter>();
+                dragRenderLetter = colliderLetter != null ? colliderLetter.Letter : null;
                 for (int i = 1; i < cols2D.Length; i++)
                 {
                     float tmpDist = Helpers.DistanceXY(cols2D[i].transform.position, touchPos);
                     if (dist > tmpDist)
                     {
                         dist = tmpDist;
-                        tmpColl = cols2D[i].transform.GetComponent<ColliderLetter>();
-                        if (tmpColl != null)
+                        colliderLetter = cols2D[i].transform.GetComponent<ColliderLetter>();
+                        if (colliderLetter != null)
                         {
                             // A closer collider replaces the pick only if its letter sits at or
                             // above startPosY minus 0.1. Otherwise the pick is cleared. The first
                             // collider is never height-checked.
-                            dragRenderLetter = tmpColl.Letter.tr.position.y >= fieldValue.startPosY - 0.1f ? tmpColl.Letter : null;
+                            dragRenderLetter = colliderLetter.Letter.tr.position.y >= fieldValue.startPosY - 0.1f ? colliderLetter.Letter : null;
                         }
                     }
                 }
@@ -1917,7 +1916,7 @@ namespace net.priririx.words
 
             if (dragRenderLetter != null)
             {
-                SetPhyshLayer();
+                SetPhysLayers();
                 dragRenderLetter.Motion.BeginDrag(touchPos, dragRenderLetter);
                 OnDragStart?.Invoke(dragRenderLetter.Motion);
             }
@@ -1953,14 +1952,12 @@ namespace net.priririx.words
         #region Coords
         public float GetPosXByRowId(int rowId)
         {
-            float x = fieldValue.startPosX + (rowId) * fieldValue.offset;
-            return x;
+            return fieldValue.startPosX + (rowId) * fieldValue.offset;
         }
 
         public float GetPosYByLineId(int lineId)
         {
-            float y = fieldValue.startPosY + (lineId) * fieldValue.offset;
-            return y;
+            return fieldValue.startPosY + (lineId) * fieldValue.offset;
         }
 
         public int GetRowIdByPosX(float xPos)

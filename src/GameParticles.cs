@@ -51,18 +51,18 @@ namespace net.priririx.words
         /// </summary>
         public MatchEffectController GetNotActiveMatchEffect()
         {
-            MatchEffectController mtc = null;
+            MatchEffectController matchEffect = null;
 
             for (int i = 0; i < matchEffects.Length; i++)
             {
                 if(matchEffects[i].gameObject.activeSelf == false)
                 {
-                    mtc = matchEffects[i];
+                    matchEffect = matchEffects[i];
                     break;
                 }
             }
 
-            return mtc;
+            return matchEffect;
         }
 
         /// <summary>

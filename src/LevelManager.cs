@@ -636,7 +636,7 @@ namespace net.priririx.words
             // Three-star target. For example, a 10-letter word gives round(10 × 16 × 2.4) = 384. A
             // score of 384 or more earns 3 stars, more than 192 earns 2, any other nonzero score
             // earns 1, and 0 earns 0.
-            int tmpBestScore = Mathf.RoundToInt((float)w.Length * 16 * kMul);
+            int threeStarScore = Mathf.RoundToInt((float)w.Length * 16 * kMul);
             int myScore = tScore == -1 ? w.Score : tScore;
 
             if (myScore == 0)
@@ -644,12 +644,12 @@ namespace net.priririx.words
                 return 0;
             }
 
-            if (myScore >= tmpBestScore)
+            if (myScore >= threeStarScore)
             {
                 return 3;
             }
 
-            if (myScore > tmpBestScore * 0.5)
+            if (myScore > threeStarScore * 0.5)
             {
                 return 2;
             }

@@ -95,14 +95,13 @@ namespace net.priririx.words
                 
                 // Eases toward the drag target instead of snapping; factor 44 * 0.02 = 0.88 covers
                 // most of the gap each tick.
-                Vector3 posVec3 = Vector3.Lerp(tr.position, targetPosition, moveLerp * Time.fixedDeltaTime);
-                rbody.MovePosition(posVec3);
+                rbody.MovePosition(Vector3.Lerp(tr.position, targetPosition, moveLerp * Time.fixedDeltaTime));
             }
 
             // A resting group only starts falling when every tile has room: either its below
             // neighbour is in the same group, a matching tile is under it, or nothing is within
             // reach and the tile stays above the field floor.
-            if (tr.tag.Equals("StaticLetter"))
+            if (tr.tag.Equals(GameField.TAG_STATIC_LETTER))
             {
                 /* Проверка условия движения вниз */
                 
@@ -129,14 +128,14 @@ namespace net.priririx.words
 
                 if (countMoveLetter == renderLetters.Count)
                 {
-                    SetTag("MovesDownLetter");
+                    SetTag(GameField.TAG_MOVES_DOWN_LETTER);
                 }
                 return;
             }
 
             // A group pushed upward is only re-checked for falling once it is more than one cell
             // above the field start.
-            if (tr.tag.Equals("MovesUpLetter"))
+            if (tr.tag.Equals(GameField.TAG_MOVES_UP_LETTER))
             {
                 if (tr.position.y > gameField.Value.startPosY + gameField.Value.offset)
                 {
@@ -156,14 +155,14 @@ namespace net.priririx.words
 
                     if (countMoveLetter == renderLetters.Count)
                     {
-                        SetTag("MovesDownLetter");
+                        SetTag(GameField.TAG_MOVES_DOWN_LETTER);
                     }
                 }
                 return;
             }
 
             // While dragged, any tile landing on a tile of equal weight merges into it.
-            if (tr.tag.Equals("DragLetter"))
+            if (tr.tag.Equals(GameField.TAG_DRAG_LETTER))
             {
                 bool isMatch = false;
                 for (int i = 0; i < renderLetters.Count; i++)
@@ -213,7 +212,7 @@ namespace net.priririx.words
                 if (isMatch && gameField.DragLetter == null)
                 {
                     gameField.ResetDragTag();
-                    gameField.ResetPhyshLayers();
+                    gameField.ResetPhysLayers();
                 }
                 
                 return;
@@ -221,7 +220,7 @@ namespace net.priririx.words
             
             // Falling: first look for merges with equal tiles right below, then decide whether the
             // whole group can step down.
-            if (tr.tag.Equals("MovesDownLetter"))
+            if (tr.tag.Equals(GameField.TAG_MOVES_DOWN_LETTER))
             {
                 int countMoveLetter = 0;
                 bool isMatch = false;
@@ -233,7 +232,7 @@ namespace net.priririx.words
                         if (!renderLetters.Contains(belowLetter))
                         {
                             // A tile held by the player is never merged into from above.
-                            if (renderLetters[i].IsEqualWeight(belowLetter.Weight) && !belowLetter.Motion.tag.Equals("DragLetter"))
+                            if (renderLetters[i].IsEqualWeight(belowLetter.Weight) && !belowLetter.Motion.tag.Equals(GameField.TAG_DRAG_LETTER))
                             {
                                 RenderLetterElement overlapLetter = gameField.GetOverlapOtherLetter(renderLetters[i], 0.2f, false);
                                 if (overlapLetter != null && renderLetters[i].IsEqualWeight(overlapLetter.Weight))
@@ -280,14 +279,14 @@ namespace net.priririx.words
                     {
                         countMoveDown++;
                     }
-                    else if (belowLetter != null && belowLetter.Motion.tag.Equals("MovesUpLetter"))
+                    else if (belowLetter != null && belowLetter.Motion.tag.Equals(GameField.TAG_MOVES_UP_LETTER))
                     { 
                         // Lands the group one cell above a group that is rising, aligning by this
                         // tile's local offset, and makes it rise too.
                         SetPosition(new Vector2(tr.position.x, belowLetter.tr.position.y + gameField.Value.offset - renderLetters[i].tr.localPosition.y));
-                        SetTag("MovesUpLetter");
+                        SetTag(GameField.TAG_MOVES_UP_LETTER);
                     } 
-                    else if (belowLetter != null && belowLetter.Motion.tag.Equals("DragLetter"))
+                    else if (belowLetter != null && belowLetter.Motion.tag.Equals(GameField.TAG_DRAG_LETTER))
                     {
                         // Finds the lowest tile of the dragged group under this one;
                         // countPosXEqual starts at 1 and is not read afterwards.
@@ -305,12 +304,12 @@ namespace net.priririx.words
                         }
 
                         RenderLetterElement belowDragLetter = gameField.GetIntersectOtherLetter(firstLetter, 0.2f, -0.05f, 0.2f, 0.4f, true);
-                        if (belowDragLetter != null && belowDragLetter.Motion.tag.Equals("MovesUpLetter"))
+                        if (belowDragLetter != null && belowDragLetter.Motion.tag.Equals(GameField.TAG_MOVES_UP_LETTER))
                         {
                             // Snaps on top of the dragged tile only when a rising group lies
                             // beneath that dragged group.
                             SetPosition(new Vector2(tr.position.x, belowLetter.tr.position.y + gameField.Value.offset - renderLetters[i].tr.localPosition.y));
-                            SetTag("MovesDownLetter");
+                            SetTag(GameField.TAG_MOVES_DOWN_LETTER);
                         }
                     }
                     else
@@ -340,10 +339,9 @@ namespace net.priririx.words
         /// </summary>
         public void MoveUpCompleted()
         {
-            tag = "StaticLetter";
+            tag = GameField.TAG_STATIC_LETTER;
             
-            Vector3 positionFixed = GetPositionFixed();
-            tr.position = positionFixed;
+            tr.position = GetPositionFixed();
         }
         
         /// <summary>
@@ -353,7 +351,7 @@ namespace net.priririx.words
         {
             isDrag = false;
 
-            tag = "StaticLetter";
+            tag = GameField.TAG_STATIC_LETTER;
             tr.position = Vector3.zero;
             rbody.isKinematic = true;
             rbody.velocity = Vector2.zero;
@@ -458,10 +456,9 @@ namespace net.priririx.words
         /// </summary>
         public void SetStatic()
         {
-            SetTag("StaticLetter");
+            SetTag(GameField.TAG_STATIC_LETTER);
             
-            Vector3 positionFixed = GetPositionFixed();
-            tr.position = positionFixed;
+            tr.position = GetPositionFixed();
 
             
             for (int i = 0; i < renderLetters.Count; i++)
@@ -490,13 +487,13 @@ namespace net.priririx.words
             if (renderLetters.Count > 0)
             {
                 bool containsZeroVertical = false;
-                bool minValueVertical = false;
+                bool hasNegativeVertical = false;
                 float minValVertical = 0f;
                 // 10 works as a start for the minimum only while local offsets stay below 10.
                 float diffValueVertical = 10f;
                 
                 bool containsZeroHorizontal = false;
-                bool minValueHorizontal = false;
+                bool hasNegativeHorizontal = false;
                 float minValHorizontal = 0f;
                 float diffValueHorizontal = 10f;
 
@@ -512,7 +509,7 @@ namespace net.priririx.words
                     // negative.
                     if (Math.Round(renderLetters[containerIndex].tr.localPosition.y, 4) < 0)
                     {
-                        minValueVertical = true;
+                        hasNegativeVertical = true;
                     }
 
                     if (renderLetters[containerIndex].tr.localPosition.y < diffValueVertical)
@@ -528,7 +525,7 @@ namespace net.priririx.words
 
                     if (Math.Round(renderLetters[containerIndex].tr.localPosition.x, 4) < 0)
                     {
-                        minValueHorizontal = true;
+                        hasNegativeHorizontal = true;
                     }
 
                     if (renderLetters[containerIndex].tr.localPosition.x < diffValueHorizontal)
@@ -537,7 +534,7 @@ namespace net.priririx.words
                     }
                 }
 
-                if (minValueVertical || !containsZeroVertical)
+                if (hasNegativeVertical || !containsZeroVertical)
                 {
                     minValVertical = diffValueVertical;
                     for (int containerIndex = 0; containerIndex < renderLetters.Count; containerIndex++)
@@ -549,7 +546,7 @@ namespace net.priririx.words
                     tr.position = new Vector2(tr.position.x, tr.position.y + minValVertical);
                 }
                 
-                if (minValueHorizontal || !containsZeroHorizontal)
+                if (hasNegativeHorizontal || !containsZeroHorizontal)
                 {
                     minValHorizontal = diffValueHorizontal;
                     for (int containerIndex = 0; containerIndex < renderLetters.Count; containerIndex++)
@@ -567,7 +564,7 @@ namespace net.priririx.words
         {
             // Non-kinematic while held so MovePosition collides with other tiles.
             rbody.isKinematic = false;
-            tag = "DragLetter";
+            tag = GameField.TAG_DRAG_LETTER;
 
             for (int i = 0; i < renderLetters.Count; i++)
             {
@@ -598,11 +595,11 @@ namespace net.priririx.words
             // Only x is snapped; y stays so the group falls from where it was released.
             tr.position = new Vector3(positionFixed.x, tr.position.y, tr.position.z);
             
-            tag = "MovesDownLetter";
+            tag = GameField.TAG_MOVES_DOWN_LETTER;
             rbody.isKinematic = true;
             rbody.velocity = Vector2.zero;
             
-            gameField.ResetPhyshLayers();
+            gameField.ResetPhysLayers();
             for (int i = 0; i < renderLetters.Count; i++)
             {
                 renderLetters[i].OnEndDrag();
@@ -891,7 +888,7 @@ namespace net.priririx.words
             if (overlapLetter != null && Weight == overlapLetter.Weight)
             {
                 overlapLetter.MatchNewWeight(this);
-                gameField.ResetPhyshLayers();
+                gameField.ResetPhysLayers();
             }
             else
             {
