@@ -60,14 +60,14 @@ namespace net.priririx.words
             gameField.OnFreezeGame += GameField_OnFreezeGame;  
         }
 
-        private int maxWeightInAplhabetList;
+        private int maxWeightInAlphabetList;
 
         private void InitTopAlphabet(Word word)
         {
             // The strip starts six entries before the word's start weight, so earlier letters show
             // to the left of the current one.
-            int lastIndex = word.StartGenNum - 6;
-            int index = lastIndex;
+            int unwrappedIndex = word.StartGenNum - 6;
+            int index = unwrappedIndex;
             for (int i = 0; i < topAlphabetList.Length; i++)
             {
                 // Negative indices wrap from the end of the alphabet, so -1 maps to Length - 1.
@@ -76,12 +76,12 @@ namespace net.priririx.words
                     index = _levelManager.CurrLevelData.Alphabet.Length + index;
                 }
 
-                // Each entry keeps the unwrapped lastIndex as its weight, so weights keep counting
+                // Each entry keeps unwrappedIndex as its weight, so weights keep counting
                 // past the alphabet end while the letter shown wraps.
-                topAlphabetList[i].SetValues(_levelManager.CurrLevelData.Alphabet[index].letters[0].ToString(), lastIndex);
+                topAlphabetList[i].SetValues(_levelManager.CurrLevelData.Alphabet[index].letters[0].ToString(), unwrappedIndex);
 
-                lastIndex++;
-                index = lastIndex;
+                unwrappedIndex++;
+                index = unwrappedIndex;
                 // Up to two subtractions bring the index back into range, so the strip may overrun
                 // the alphabet length by at most twice its size.
                 if (index > _levelManager.CurrLevelData.Alphabet.Length - 1)
@@ -96,10 +96,10 @@ namespace net.priririx.words
 
             // The strip scrolls to the entry matching the highest weight already on the field; if
             // none matches, position and colours stay as they were.
-            maxWeightInAplhabetList = gameField.GetMaxWeightInField();
+            maxWeightInAlphabetList = gameField.GetMaxWeightInField();
             for (int i = 0; i < topAlphabetList.Length; i++)
             {
-                if (topAlphabetList[i].Weight == maxWeightInAplhabetList)
+                if (topAlphabetList[i].Weight == maxWeightInAlphabetList)
                 {
                     // Each strip cell is 44 units wide; entry i is centred by shifting the grid
                     // left by i * 44, e.g. entry 3 gives x = -132.
@@ -185,7 +185,7 @@ namespace net.priririx.words
                 uiLetter.SetValues(word.Letters[i].letterValue, word.StartGenNum, word.Letters[i].isOpen);
                 currWordLetters[i] = uiLetter;
             }
-            SetHeigthLettersRect(word, wordRect);           
+            SetHeightLettersRect(word, wordRect);           
 
             // Runs after the letters are built; stars are reset because a new word starts without
             // any.
@@ -207,12 +207,12 @@ namespace net.priririx.words
             }
 
             // The strip only moves forward: a match at or below the current maximum is ignored.
-            if (letter.Weight > maxWeightInAplhabetList)
+            if (letter.Weight > maxWeightInAlphabetList)
             {
-                maxWeightInAplhabetList = letter.Weight;
+                maxWeightInAlphabetList = letter.Weight;
                 for (int i = 0; i < topAlphabetList.Length; i++)
                 {
-                    if (topAlphabetList[i].Weight == maxWeightInAplhabetList)
+                    if (topAlphabetList[i].Weight == maxWeightInAlphabetList)
                     {
                         topAlphabetGrid.DOAnchorPosX(i * -44f, 0.5f).OnComplete(() =>
                         {
@@ -253,7 +253,7 @@ namespace net.priririx.words
             }
         }
 
-        private void GameField_OnOpenLetter(RenderLetterElement letter, WordLetter t, int index)
+        private void GameField_OnOpenLetter(RenderLetterElement letter, WordLetter wordLetter, int index)
         {
             // The particle flies from the field letter to a point offset 0.39 right and down from
             // the word letter, which lights up when it arrives.
@@ -269,10 +269,9 @@ namespace net.priririx.words
         private void GameField_OnChangeGameScore(int score)
         {
             gameScoreText.text = score.ToString();
-            Word w = _levelManager.CurrentWord;
             // Star sprites are filled for the first countStars images, e.g. 2 stars light images 0
             // and 1.
-            int countStars = _levelManager.CalculationStars(w, score);
+            int countStars = _levelManager.CalculationStars(_levelManager.CurrentWord, score);
             for (int i = 0; i < starsImage.Length; i++)
             {
                 starsImage[i].sprite = (i + 1 <= countStars) ? activeSprite : noActiveSprite;
@@ -301,7 +300,7 @@ namespace net.priririx.words
                 // countIter gives a timeline of about 20 s: two opening half-pulses, 18 one-second
                 // pulses growing from 5 to 10, and a final 16-unit burst at 19 s that fades out by
                 // 19.7 s.
-                int countIter = System.Convert.ToInt32(20f);
+                int countIter = System.Convert.ToInt32(GameField.maxFreezeTime);
                 float startScale = 5.0f;
                 for (int i = 0; i < countIter - 2; i++)
                 {
@@ -321,7 +320,7 @@ namespace net.priririx.words
             });
         }
 
-        private void SetHeigthLettersRect(Word word, RectTransform wordRect)
+        private void SetHeightLettersRect(Word word, RectTransform wordRect)
         {
             // Longer words shrink the row height so all letters fit; each length up to 14 has its
             // own height, and longer words keep the current height.

@@ -45,10 +45,10 @@ namespace net.priririx.words
             }
         }
 
-        private void SpecialOffer_OnBuyBonusMoneyOffer(bool t)
+        private void SpecialOffer_OnBuyBonusMoneyOffer(bool isSuccess)
         {
             // A failed or cancelled purchase leaves the popup open so the player can try again.
-            if(t) ClickClosePopup();
+            if(isSuccess) ClickClosePopup();
         }
 
         public void ClickBuyOffer()

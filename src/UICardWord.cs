@@ -88,7 +88,7 @@ namespace net.priririx.words
                 costEnergyText.gameObject.SetActive(true);
                 energyIconImage.gameObject.SetActive(true);
                 
-                costEnergyText.text = "- " + Convert.ToInt32(numberEnergy).ToString();
+                costEnergyText.text = "- " + numberEnergy.ToString();
             }
 		}
 

@@ -108,7 +108,7 @@ namespace net.priririx.words {
         /// </summary>
         void Update() {
             if(Input.GetKeyDown(KeyCode.Escape)) {
-                if(!tutorial.IsTutotialShow()) {
+                if(!tutorial.IsTutorialShown()) {
                     bool isHideAnyPopup = false;
                     if(firstDayOfferPopup.gameObject.activeSelf) {
                         AnimHidePopupToTop(firstDayOfferPopup);
@@ -397,7 +397,7 @@ namespace net.priririx.words {
         /// callbacks run and the panel reaches its final position before the new popup starts. Only
         /// one popup animation is tracked at a time.
         /// </summary>
-        private void AnimShowPopup(UIPopup panel, Vector2 achorPosFrom) {        
+        private void AnimShowPopup(UIPopup panel, Vector2 anchorPosFrom) {        
             if(activePopupSeq != null) {
                 if(activePopupSeq.IsPlaying()) {
                     activePopupSeq.Kill(true);
@@ -406,7 +406,7 @@ namespace net.priririx.words {
 
             // The popup is placed off screen before it is activated, so it never shows in its
             // resting position for a frame.
-            panel.InnerRectTr.anchoredPosition = achorPosFrom;
+            panel.InnerRectTr.anchoredPosition = anchorPosFrom;
             panel.GO.SetActive(true);
             panel.OnStartShowPopup();
 
@@ -429,7 +429,7 @@ namespace net.priririx.words {
         /// AnimShowPopup. The panel is deactivated only when the slide-out ends, so it stays
         /// visible while moving off screen.
         /// </summary>
-        private void AnimHidePopup(UIPopup panel, Vector2 achorPosTo) {
+        private void AnimHidePopup(UIPopup panel, Vector2 anchorPosTo) {
             if(activePopupSeq != null) {
                 if(activePopupSeq.IsPlaying()) {
                     activePopupSeq.Kill(true);
@@ -439,7 +439,7 @@ namespace net.priririx.words {
 
             activePopupSeq = DOTween.Sequence();
             activePopupSeq.Append(
-                panel.InnerRectTr.DOAnchorPos(achorPosTo, 0.5f)
+                panel.InnerRectTr.DOAnchorPos(anchorPosTo, 0.5f)
             ).SetEase(Ease.OutQuad);
 
             // The shared popup dimmer is faded out only when the current process is a full-screen

@@ -32,10 +32,10 @@ namespace net.priririx.words
             timeText.text = Helpers.FormatTimeWithHours(left);
         }
 
-        private void FirstDayOffer_OnBuyFirstDayOffer(bool t)
+        private void FirstDayOffer_OnBuyFirstDayOffer(bool isSuccess)
         {
             // A failed purchase leaves the popup open so the player can try again.
-            if (t) ClickClosePopup();
+            if (isSuccess) ClickClosePopup();
         }
 
         public void ClickBuyOffer()

@@ -159,20 +159,20 @@ namespace net.priririx.words
             // null.
             mapElements = new UIMapElement[mapElementMarkers.Length];
 
-            int counterFalg = 0;
+            int markerIndex = 0;
 
             for (int index = 0; index < ResourceManager.Instance.LevelManager.Words.Length; index++)
             {
-                if (counterFalg >= mapElementMarkers.Length) continue;
+                if (markerIndex >= mapElementMarkers.Length) continue;
                 Word w = ResourceManager.Instance.LevelManager.Words[index];
-                GameObject obj = Instantiate(templateMapElement.gameObject) as GameObject;
+                GameObject obj = Instantiate(templateMapElement.gameObject);
                 UIMapElement uiMapElement = obj.GetComponent<UIMapElement>();
-                uiMapElement.transform.SetParent(mapElementMarkers[counterFalg], false);
+                uiMapElement.transform.SetParent(mapElementMarkers[markerIndex], false);
                 // Each element sits 66 units above its marker.
                 uiMapElement.RectTr.anchoredPosition = new Vector2(0, 66);
                 // Level numbers shown are 1-based. The open handler advances the tutorial only
                 // while it is being shown. The current handler checks the step alone.
-                uiMapElement.Init(this, counterFalg + 1, w, btnOpenHandler: (Word rWord) =>
+                uiMapElement.Init(this, markerIndex + 1, w, btnOpenHandler: (Word rWord) =>
                 {
                     if (ResourceManager.Instance.IsNeedShowTutorial && ResourceManager.Instance.StepTutorial == TutorialStep.SelectLevel)
                         ResourceManager.Instance.StepTutorial = TutorialStep.CardLevel;
@@ -187,8 +187,8 @@ namespace net.priririx.words
                 btnClosedHandler:null
                 );
                 uiMapElement.UpdateState();
-                mapElements[counterFalg] = uiMapElement;
-                counterFalg++;
+                mapElements[markerIndex] = uiMapElement;
+                markerIndex++;
             }
             // Records the language used so OnEnable can detect a change.
             langIdOnInitProcess = LanguageManager.Instance.currentLang;
@@ -201,15 +201,15 @@ namespace net.priririx.words
         [ContextMenu("Init markers array")]
         public void InitMarkersArray()
         {
-            int counterFalg = 0;
+            int markerIndex = 0;
             mapElementMarkers = new RectTransform[148];
             for (int i = 0; i < parentMarkers.Length; i++)
             {
                 RectTransform[] currentMarkers = parentMarkers[i].transform.GetComponentsInChildren<RectTransform>();
                 for (int j = 1; j < currentMarkers.Length; j++)
                 {
-                    mapElementMarkers[counterFalg] = currentMarkers[j];
-                    counterFalg++;
+                    mapElementMarkers[markerIndex] = currentMarkers[j];
+                    markerIndex++;
                 }
             }
         }
@@ -239,11 +239,11 @@ namespace net.priririx.words
         {
             for (int index = 0; index < 148; index++)
             {
-                GameObject obj = Instantiate(templateMapElement.gameObject) as GameObject;
+                GameObject obj = Instantiate(templateMapElement.gameObject);
                 UIMapElement uiMapElement = obj.GetComponent<UIMapElement>();
                 uiMapElement.transform.SetParent(mapElementMarkers[index], false);
                 uiMapElement.RectTr.anchoredPosition = new Vector2(0, 66);
-                uiMapElement.Test();
+                uiMapElement.ShowClosedState();
             }
         }
     }

@@ -156,7 +156,7 @@ namespace net.priririx.words
             }
         }
 
-        public void Test()
+        public void ShowClosedState()
         {
             UpdateClosedState();
         }

@@ -39,7 +39,7 @@ namespace net.priririx.words
             {
                 costEnergyText.gameObject.SetActive(true);
                 energyIconImage.gameObject.SetActive(true);
-                costEnergyText.text = "- " + System.Convert.ToInt32(energyCost).ToString();
+                costEnergyText.text = "- " + energyCost.ToString();
             }
 
         }

@@ -38,20 +38,20 @@ namespace net.priririx.words
             }
         }
 
-        private Booster GetBooster(BoosterShopElement v)
+        private Booster GetBooster(BoosterShopElement element)
         {
-            return v.id == 0 ? ResourceManager.Instance.BFreezeTime : ResourceManager.Instance.BCastTopLetter;
+            return element.id == 0 ? ResourceManager.Instance.BFreezeTime : ResourceManager.Instance.BCastTopLetter;
         }
 
-        public void ClickBuyButton(BoosterShopElement v)
+        public void ClickBuyButton(BoosterShopElement element)
         {
             ResourceManager.Instance.Audio.PlaySoundEffect(SoundEffects.UIButtonClick);
-            if (ResourceManager.Instance.TotalMoney >= v.cost)
+            if (ResourceManager.Instance.TotalMoney >= element.cost)
             {
-                ResourceManager.Instance.TotalMoney -= v.cost;
-                GetBooster(v).Count++;
-                Analytics.RemoveTotalMoney(v.cost, "booster_shop", "money");
-                Analytics.AddBooster(1, "booster_shop", v.title);
+                ResourceManager.Instance.TotalMoney -= element.cost;
+                GetBooster(element).Count++;
+                Analytics.RemoveTotalMoney(element.cost, "booster_shop", "money");
+                Analytics.AddBooster(1, "booster_shop", element.title);
             }
             else
             {
@@ -63,10 +63,10 @@ namespace net.priririx.words
         /// The tutorial's free booster. Its step opens the shop from the game's booster panel, so the
         /// click goes back to the game.
         /// </summary>
-        public void ClickGetButton(BoosterShopElement v)
+        public void ClickGetButton(BoosterShopElement element)
         {
             ResourceManager.Instance.Audio.PlaySoundEffect(SoundEffects.UIButtonClick);
-            GetBooster(v).Count++;
+            GetBooster(element).Count++;
             if (ResourceManager.Instance.StepTutorial == TutorialStep.FreezeTimeBooster_2)
             {
                 ResourceManager.Instance.StepTutorial = TutorialStep.PrepareFreezeTimeBooster_3;

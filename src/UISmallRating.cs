@@ -29,12 +29,12 @@ namespace net.priririx.words
             var rateBots = new AIRate[3];
             // Starts at a random bot, and each later pick is two entries after the previous one,
             // with wraparound.
-            var indRate = Random.Range(0, bots.Length);
+            var botIndex = Random.Range(0, bots.Length);
             for (var i = 0; i < 3; i++)
             {
-                rateBots[i] = bots[indRate];
-                indRate += 2;
-                if (indRate >= bots.Length) indRate = indRate - bots.Length;
+                rateBots[i] = bots[botIndex];
+                botIndex += 2;
+                if (botIndex >= bots.Length) botIndex = botIndex - bots.Length;
             }
 
             for (var i = 0; i < uiBotRateValues.Length; i++)

@@ -77,7 +77,7 @@ namespace net.priririx.words
         
         #endregion
 
-        private void AnimShowPopup(Vector2 achorPosFrom)
+        private void AnimShowPopup(Vector2 anchorPosFrom)
         {
             // Kill(true) completes the running sequence first. An unfinished hide therefore runs
             // its OnComplete and deactivates the panel, and the SetActive(true) that follows turns
@@ -86,17 +86,17 @@ namespace net.priririx.words
             superOfferPanel.SetActive(true);
             // Starts at the given offset, for example (0, 1000), and moves to zero over 0.5 s
             // while fading in at the same time.
-            offerArea.anchoredPosition = achorPosFrom;
+            offerArea.anchoredPosition = anchorPosFrom;
             activePopupSeq = DOTween.Sequence();
             activePopupSeq.Append(offerArea.DOAnchorPos(Vector2.zero, 0.5f));
             activePopupSeq.Insert(0, fadeAreaPopup.DOFade(1, 0.5f)).SetEase(Ease.OutQuad);
         }
 
-        private void AnimHidePopup(Vector2 achorPosTo)
+        private void AnimHidePopup(Vector2 anchorPosTo)
         {
             if (activePopupSeq != null && activePopupSeq.IsPlaying()) activePopupSeq.Kill(true);
             activePopupSeq = DOTween.Sequence();
-            activePopupSeq.Append(offerArea.DOAnchorPos(achorPosTo, 0.5f)).SetEase(Ease.OutQuad);
+            activePopupSeq.Append(offerArea.DOAnchorPos(anchorPosTo, 0.5f)).SetEase(Ease.OutQuad);
             activePopupSeq.Insert(0, fadeAreaPopup.DOFade(0, 0.5f));
             // The panel is deactivated only after the slide and fade finish, so it stays visible
             // while it leaves.

@@ -21,17 +21,17 @@ namespace net.priririx.words
             if (!ResourceManager.IsNull) ResourceManager.Instance.OnChangeTotalMoney -= ResourceManager_OnChangeTotalMoney;
         }
 
-        void ResourceManager_OnChangeTotalMoney(int t)
+        void ResourceManager_OnChangeTotalMoney(int totalMoney)
         {
             if (ResourceManager.Instance.Process == GameProcess.ShopMoney)
             {
                 // In the money shop the update waits 0.5 s and ignores timescale. It shows the
                 // value passed with this event.
-                DOVirtual.DelayedCall(.5f, () => { totalMoneyText.text = t.ToString(); }, true);
+                DOVirtual.DelayedCall(.5f, () => { totalMoneyText.text = totalMoney.ToString(); }, true);
             }
             else
             {
-                totalMoneyText.text = t.ToString();
+                totalMoneyText.text = totalMoney.ToString();
             }
         }
 

@@ -114,7 +114,7 @@ namespace net.priririx.words {
 		/// Fades out the pointing hand on the first drag only, because once hidden activeSelf is
 		/// false and later drags do nothing.
 		/// </summary>
-		private void GameField_OnDragStart(MotionLetterElement t) {
+		private void GameField_OnDragStart(MotionLetterElement letter) {
 			if (tActiveGameHand.gameObject.activeSelf) {
 				tActiveGameHand.DOFade(0, 0.3f).OnComplete(() => {tActiveGameHand.gameObject.SetActive(false);});
 			}
@@ -122,15 +122,15 @@ namespace net.priririx.words {
 
 		/// <summary>
 		/// Every step change first hides whatever overlay is open. ScoreUp is checked against the
-		/// stored step rather than t, and it hides again so it can replace an overlay shown just
+		/// stored step rather than the argument, and it hides again so it can replace an overlay shown just
 		/// above it.
 		/// </summary>
-		private void Tutorial_ChangeTutorialStep(TutorialStep t) {
+		private void Tutorial_ChangeTutorialStep(TutorialStep step) {
 			HideAllTutorial();
-			if (t == TutorialStep.FreezeTimeBooster_3) {
+			if (step == TutorialStep.FreezeTimeBooster_3) {
 				AnimShowTutorialWindow(tFreezeTime_3);
 			}
-			if (t == TutorialStep.CastTopLetterBooster_3) {
+			if (step == TutorialStep.CastTopLetterBooster_3) {
 				AnimShowTutorialWindow(tCastTopLetter_3);
 			}
 			if (_resourceManager.Process == GameProcess.Active && _resourceManager.StepTutorial == TutorialStep.ScoreUp) {
@@ -298,7 +298,7 @@ namespace net.priririx.words {
 		/// Only checks step overlays that can block input; tASelectLevel, the mask, step-1 and hand
 		/// layers are not included.
 		/// </summary>
-		public bool IsTutotialShow() {
+		public bool IsTutorialShown() {
 			return tCardLevel.gameObject.activeSelf 
 			       || tActiveGame.gameObject.activeSelf 
 			       || tSelectLevel.gameObject.activeSelf 
