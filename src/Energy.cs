@@ -81,8 +81,7 @@ namespace net.priririx.words {
         {
             get
             {
-                float value = (MaxEnergy - Value) * 4;
-                return Mathf.CeilToInt(value);
+                return Mathf.CeilToInt((MaxEnergy - Value) * 4);
             }
         }
         public float Value
@@ -103,7 +102,7 @@ namespace net.priririx.words {
                 }
             }
         }
-        public float PerсentToRecovery
+        public float PercentToRecovery
         {
             get
             {
@@ -125,13 +124,9 @@ namespace net.priririx.words {
         {
             get
             {
-                float result = (Energy.MaxEnergy - Value) / (recoveryEnergyPerSecond * (AmuletRang + 1));
+                float timeToRecovery = (Energy.MaxEnergy - Value) / (recoveryEnergyPerSecond * (AmuletRang + 1));
 
-                var Ratio = (result / 60);
-
-                int halfintVersion = Mathf.CeilToInt(Ratio);
-
-                return halfintVersion;
+                return Mathf.CeilToInt(timeToRecovery / 60);
             }
         }
         public DateTime RestoreTimeAllEnergy
@@ -139,8 +134,7 @@ namespace net.priririx.words {
             get
             {
                 float timeToRecovery = (Energy.MaxEnergy - Value) / (recoveryEnergyPerSecond * (AmuletRang + 1));
-                var restoreDateTime = DateTime.UtcNow.AddSeconds(timeToRecovery);
-                return restoreDateTime;
+                return DateTime.UtcNow.AddSeconds(timeToRecovery);
             }
         }
         public bool IsFull
@@ -242,8 +236,7 @@ namespace net.priririx.words {
         }
         public String GetLastSaveEnergyFromPlayerPrefs()
         {
-            String lastTime = PlayerPrefs.GetString(LAST_SAVE_ENERGY, Helpers.GetCurrentUnixTimestamp().ToString());
-            return lastTime;
+            return PlayerPrefs.GetString(LAST_SAVE_ENERGY, Helpers.GetCurrentUnixTimestamp().ToString());
         }
         public bool IsEnoughEnergyForNewGame
         {

@@ -33,14 +33,14 @@ namespace net.priririx.words
             // Counting starts at 1 when nothing is stored yet.
             totalTime = PlayerPrefs.GetInt(keyTotalTime, 1);
             payingCount = PlayerPrefs.GetInt(keyPayingCount, 0);
-            StartCoroutine(Time());
+            StartCoroutine(CountTotalTime());
             StartCoroutine(SendCustomData());
         }
 
         /// <summary>
         /// Saves the count every second, so at most one second is lost if the app is killed.
         /// </summary>
-        IEnumerator Time()
+        IEnumerator CountTotalTime()
         {
             PlayerPrefs.SetInt(keyTotalTime, totalTime);
             while (true)

@@ -229,7 +229,7 @@ namespace net.priririx.words
         }
 
         /// <summary>
-        /// The SDK answers a frame later, as a real one does (UIVkFriends marks itself loading after the call).
+        /// The SDK is asked a frame later, so its answer comes after UIVkFriends marks itself loading.
         /// </summary>
         public void GetFriendList(bool isAlreadyInGame, int count, int offset)
         {

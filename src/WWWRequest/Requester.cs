@@ -53,7 +53,7 @@ namespace net.priririx.words.WWWRequest
 
         #region VkNetwork methods
 
-        public void GetInfoByVk(string vkId, Action<DataRequest> dReq, object[] data = null)
+        public void GetInfoByVk(string vkId, Action<DataRequest> callbackFunction, object[] data = null)
         {
             string fbId = "-1";
             if (SocialNetworkManager.Instance.FbController.IsAuthorized)
@@ -69,12 +69,12 @@ namespace net.priririx.words.WWWRequest
 
             dataRequest.url = requestPath + reqContent;
             dataRequest.data = data;
-            dataRequest.callback = dReq;
+            dataRequest.callback = callbackFunction;
 
             Call(dataRequest);
         }
 
-        public void SetInfoByVk(VkProfile vkProfile, Action<DataRequest> dReq, object[] data = null)
+        public void SetInfoByVk(VkProfile vkProfile, Action<DataRequest> callbackFunction, object[] data = null)
         {
             WWWForm form = new WWWForm();
             form.AddField("vkId", vkProfile.VkId.ToString());
@@ -100,7 +100,7 @@ namespace net.priririx.words.WWWRequest
 
             dataRequest.url = requestPath + reqContent;
             dataRequest.data = data;
-            dataRequest.callback = dReq;
+            dataRequest.callback = callbackFunction;
 
             Call(dataRequest, form);
         }
@@ -109,7 +109,7 @@ namespace net.priririx.words.WWWRequest
 
         #region FcbkNetwork methods
 
-        public void GetInfoByFb(string fbId, Action<DataRequest> dReq, object[] data = null)
+        public void GetInfoByFb(string fbId, Action<DataRequest> callbackFunction, object[] data = null)
         {
             string vkId = "-1";
             if (SocialNetworkManager.Instance.VkController.IsAuthorized)
@@ -123,12 +123,12 @@ namespace net.priririx.words.WWWRequest
 
             dataRequest.url = requestPath + reqContent;
             dataRequest.data = data;
-            dataRequest.callback = dReq;
+            dataRequest.callback = callbackFunction;
 
             Call(dataRequest);
         }
 
-        public void SetInfoByFb(FbProfile fbProfile, Action<DataRequest> dReq, object[] data = null)
+        public void SetInfoByFb(FbProfile fbProfile, Action<DataRequest> callbackFunction, object[] data = null)
         {
             WWWForm form = new WWWForm();
             form.AddField("fbId", fbProfile.FbId.ToString());
@@ -154,7 +154,7 @@ namespace net.priririx.words.WWWRequest
 
             dataRequest.url = requestPath + reqContent;
             dataRequest.data = data;
-            dataRequest.callback = dReq;
+            dataRequest.callback = callbackFunction;
 
             Call(dataRequest, form);
         }
