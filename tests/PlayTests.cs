@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Play, special tiles, losing, pause (GAPS §7, jobs 5 to 8) and the rules they rest on.
+    /// Play, special tiles, losing, pause and the rules they rest on.
     /// </summary>
     public class PlayTests : GameTest
     {

@@ -19,8 +19,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Shop and offers (12), more games (16), the rewarded continue (7), social networks and the
-    /// game's server (15), sharing a word (4), play time, ad-id post and the cloud switch (18).
+    /// Shop and offers, more games, the rewarded continue, social networks and the
+    /// game's server, sharing a word, play time, ad-id post and the cloud switch.
     /// </summary>
     public class StoreAndSocialTests : GameTest
     {
